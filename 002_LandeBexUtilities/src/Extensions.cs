@@ -38,7 +38,7 @@ namespace LandeBex.Utilities
         }
 
 
-        public static IEnumerable<T> GetRow<T>(T[,] array, int row)
+        public static IEnumerable<T> GetRow<T>(this T[,] array, int row)
         {
             // GetUpperBound is inclusive, hence <=. The row is read lazily, so later writes to the
             // array show up in results not yet enumerated.
@@ -48,7 +48,7 @@ namespace LandeBex.Utilities
             }
         }
 
-        public static IEnumerable<T> GetColumn<T>(T[,] array, int column)
+        public static IEnumerable<T> GetColumn<T>(this T[,] array, int column)
         {
             for (int i = 0; i <= array.GetUpperBound(0); ++i)
             {
