@@ -4,8 +4,6 @@ using LandeBex.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Timers;
-using LandeBex.Utilities.Miscellaneous;
-using LandeBex.Utilities.DataStructures;
 using LandeBex.Properties;
 using System.Net.Sockets;
 

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using LandeBex.Models;
-using LandeBex.CustomWindows;
 
 namespace LandeBex.Views
 {
@@ -67,7 +66,7 @@ namespace LandeBex.Views
             set
             {
                 versionString = value;
-                OnPropertyChanged("Version");
+                OnPropertyChanged("VersionString");
             }
         }
 
