@@ -20,6 +20,8 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Xml;
 using System.Xml.Serialization;
+using SelectionMode = System.Windows.Controls.SelectionMode;
+using UIElement = System.Windows.UIElement;
 
 namespace LandeBex.Misc {
     /// <summary>

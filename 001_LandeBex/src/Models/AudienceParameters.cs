@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.Xml;
-using BIDE.SDK;
-using LandeBex.Communication.SPICommunication;
 
 namespace LandeBex.Models
 {

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using LandeBex.Communication.SPICommunication;
 
 namespace LandeBex.Models
 {

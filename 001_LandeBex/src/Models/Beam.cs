@@ -4,12 +4,7 @@ using System.Globalization;
 using System.Management.Instrumentation;
 using System.Xml;
 using System.Xml.Serialization;
-using bdd_csharp;
-using BIDE.SDK;
-using LandeBex.Addin;
 using LandeBex.Attributes;
-using LandeBex.Communication.SPICommunication;
-using LandeBex.Devices.DataSheet;
 using LandeBex.Properties;
 using System.Runtime.Versioning;
 

@@ -1,7 +1,5 @@
 using System;
 using LandeBex.Attributes;
-using LandeBex.Communication.SPICommunication;
-using LandeBex.Devices.DataSheet;
 
 namespace LandeBex.Models
 {

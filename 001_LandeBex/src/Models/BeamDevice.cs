@@ -745,6 +745,21 @@ namespace LandeBex.Models
         }
 
         /// <summary>
+        /// Writes every preset of the program to the device (see Send), then loads the current
+        /// preset again and switches the LED timer back on, as MultiDevice does.
+        /// </summary>
+        public override void OverwriteDevice(IProgress<int> progressHandler)
+        {
+            Send(progressHandler);
+
+            var message = new Message(Message.MessageType.loadPreset, new object[] { CurrentPreset.Number, 1 });
+            sendMessage(message);
+
+            message = new Message(Message.MessageType.controlLEDTimer, new object[] { true });
+            sendMessage(message);
+        }
+
+        /// <summary>
         /// Copies presets position by position from another BeamDevice. The source must have no
         /// more presets than this device.
         /// </summary>
@@ -2297,7 +2312,7 @@ namespace LandeBex.Models
         /// </summary>
         public override void updateConnectionStatus()
         {
-            if (status == Status.offline)
+            if (status == StatusType.Offline)
             {
                 ConnectionStatus = ConnectionStatus.offline;
                 return;
@@ -2820,7 +2835,7 @@ namespace LandeBex.Models
             {
                 // Points are spaced logarithmically. Each step multiplies by FrequencyResolution,
                 // which must be above 1 for the loop to end.
-                for (var lower = mainViewModel.FrequencyLowerBoundary;
+                for (double lower = mainViewModel.FrequencyLowerBoundary;
                      lower <= mainViewModel.FrequencyUpperBoundary; lower *= mainViewModel.FrequencyResolution)
                 {
                     dataSeries.Points.Add(new DataPoint(lower, 0));
@@ -2830,7 +2845,7 @@ namespace LandeBex.Models
             // add data points to inputs
             foreach (var dataSeries in listOfInputSeries)
             {
-                for (var lower = mainViewModel.FrequencyLowerBoundary;
+                for (double lower = mainViewModel.FrequencyLowerBoundary;
                      lower <= mainViewModel.FrequencyUpperBoundary; lower *= mainViewModel.FrequencyResolution)
                 {
                     dataSeries.Points.Add(new DataPoint(lower, 0));

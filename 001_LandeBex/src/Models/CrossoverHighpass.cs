@@ -15,7 +15,7 @@ namespace LandeBex.Models
         public void changeCrossoverHighpass(int n, Enums.CharacteristicEnum characteristic)// filter order
         {
             // check if enough available IIR filters
-            if (kind == KindEnum.IIR)
+            if (kind == KindEnum.IIRFilter)
             {
                 // Only the extra biquads need free hardware filters. Going from order 2 to 8 asks
                 // for (8-2)/2 = 3. Lowering the order gives zero or less, so it never refuses.
@@ -32,7 +32,7 @@ namespace LandeBex.Models
             this.order = n;
 
             // reinitialize IIR filters in parent
-            if (kind == KindEnum.IIR)
+            if (kind == KindEnum.IIRFilter)
             {
                 foreach (Filter f in filters)
                 {

@@ -16,7 +16,7 @@ namespace LandeBex.Models
         public void changeCrossoverLowpass(int n, Enums.CharacteristicEnum characteristic)// filter order
         {
             // check if enough available IIR filters
-            if (kind == KindEnum.IIR)
+            if (kind == KindEnum.IIRFilter)
             {
                 // Only the added stages need free IIR slots, two orders per biquad. Going from 4
                 // to 6 needs one. A lower order never refuses.
@@ -32,7 +32,7 @@ namespace LandeBex.Models
             this.order = n;
 
             // reinitialize IIR filters in parent
-            if (kind == KindEnum.IIR)
+            if (kind == KindEnum.IIRFilter)
             {
                 foreach (Filter f in filters)
                 {

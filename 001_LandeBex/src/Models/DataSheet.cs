@@ -4,7 +4,6 @@ using System.IO;
 using LandeBex;
 using System.Xml.Serialization;
 using LandeBex.Attributes;
-using LandeBex.Controllers;
 using System.ComponentModel;
 using LandeBex.Misc;
 

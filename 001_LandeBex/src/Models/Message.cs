@@ -249,6 +249,13 @@ namespace LandeBex.Models
         }
 
         /// <summary>
+        /// Constructor, set DateTime to now, Type and Parameters as given, with no Values
+        /// </summary>
+        public Message(MessageType type, params object[] parameters) : this(type, parameters, new object[] { })
+        {
+        }
+
+        /// <summary>
         /// Constructor, set DateTime to now, Parameters, Values and Type as given
         /// </summary>
         public Message(MessageType type, object[] parameters, object[] values)

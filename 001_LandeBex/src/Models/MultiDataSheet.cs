@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using LandeBex.Attributes;
-using LandeBex.DataProvider;
 
 namespace LandeBex.Models
 {

@@ -248,7 +248,7 @@ namespace LandeBex.Models
         
         public override void updateConnectionStatus()
         {
-            if (status == ConnectionStatusUI.offline)
+            if (status == StatusType.Offline)
             {
                 this.ConnectionStatus = ConnectionStatus.offline;
             } else

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using LandeBex.Misc;
 using MathNet.Numerics.Distributions;
-using Readers = LandeBex.DataProvider.Document.Readers;
-using Savers = LandeBex.DataProvider.Document.Savers;
 
 namespace LandeBex.Models
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using LandeBex.DataProvider;
-using Savers = LandeBex.DataProvider.Document.Savers;
 
 namespace LandeBex.Models
 {

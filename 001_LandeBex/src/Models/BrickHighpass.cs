@@ -1,24 +1,19 @@
-using LandeBex.Enums;
-using LandeBex.Interfaces;
-using Microsoft.Win32;
-using OxyPlot;
-using OxyPlot.Series;
 using System;
 using System.Xml.Serialization;
 
 namespace LandeBex.Models
 {
     /// <summary>
-    /// Class describing a BlockFilter
+    /// Class describing a BrickHighpass
     /// </summary>
     [Serializable]
-    [XmlType("BlockFilter")]
-    public class BlockFilter : Filter
+    [XmlType("BrickHighpass")]
+    public class BrickHighpass : Filter
     {
         /// <summary>
         /// Constant string for type
         /// </summary>
-        public const string type = "Block-Filter";
+        public const string type = "Brickwall Highpass";
 
         #region constructors
 
@@ -26,7 +21,7 @@ namespace LandeBex.Models
         /// Constructor
         /// </summary>
         /// 
-        public BlockFilter(KindEnum kind, int f_c, bool activated, IFilterParent parent) : base(kind, f_c, 0.707, 10, activated, parent)
+        public BrickHighpass(KindEnum kind, int f_c, bool activated, IFilterParent parent) : base(kind, f_c, 0.707, 10, activated, parent)
         {
             
         }
@@ -34,7 +29,7 @@ namespace LandeBex.Models
         /// <summary>
         /// Constructor
         /// </summary>
-        public BlockFilter(KindEnum kind, IFilterParent parent) : base(kind, 600, 0.707, 10, true, parent)
+        public BrickHighpass(KindEnum kind, IFilterParent parent) : base(kind, 600, 0.707, 10, true, parent)
         {
             
         }
@@ -69,20 +64,19 @@ namespace LandeBex.Models
         }
 
         /// <summary>
-        /// the transfer function magnitude for BlockFilter
+        /// the transfer function magnitude for BrickHighpass
         /// </summary>
         /// <param name="f"></param>
         /// <returns></returns>
         public override double transferFuncMagnitude(double f)
         {
-            // An ideal brick-wall response: unity gain up to and including f_c, and 1e-7 (-140 dB)
-            // above it, so the dB plot stays finite.
-            if (f <= f_c) return 1;
+            // The mirror of BrickLowpass: unity gain from f_c on, and 1e-7 (-140 dB) below it.
+            if (f >= f_c) return 1;
             else return 1 / (Math.Pow(10, 7));
         }
 
         /// <summary>
-        /// the transfer function phase for BlockFilter
+        /// the transfer function phase for BrickHighpass
         /// </summary>
         /// <param name="f"></param>
         /// <returns></returns>
@@ -94,14 +88,14 @@ namespace LandeBex.Models
 
         #region refreshing
         /// <summary>
-        /// refreshes Biquad of BlockFilter
+        /// refreshes Biquad of BrickHighpass
         /// </summary>
         public override void refreshBiquad()
         {
         }
 
         /// <summary>
-        /// refreshes Annotation of BlockFilter
+        /// refreshes Annotation of BrickHighpass
         /// </summary>
         public override void refreshAnnotation()
         {

@@ -1,0 +1,10 @@
+namespace LandeBex.Enums
+{
+    public enum CharacteristicEnum
+    {
+        Butterworth,
+        Bessel,
+        LinkwitzRiley,
+        Tschebyscheff
+    }
+}

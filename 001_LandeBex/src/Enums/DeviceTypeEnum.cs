@@ -1,0 +1,9 @@
+namespace LandeBex.Enums
+{
+    public enum DeviceTypeEnum
+    {
+        demo,
+        offline,
+        online
+    }
+}

@@ -1,0 +1,8 @@
+namespace LandeBex.Enums
+{
+    public enum NoiseTypeEnum
+    {
+        WhiteNoise,
+        PinkNoise
+    }
+}

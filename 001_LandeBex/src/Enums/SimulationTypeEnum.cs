@@ -1,0 +1,10 @@
+namespace LandeBex.Enums
+{
+    public enum SimulationTypeEnum
+    {
+        Single,
+        SingleOct,
+        ThirdOct,
+        Broadband
+    }
+}

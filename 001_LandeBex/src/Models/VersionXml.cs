@@ -1,0 +1,46 @@
+using System;
+using System.Xml.Serialization;
+
+namespace LandeBex.Models
+{
+    /// <summary>
+    /// A System.Version that XmlSerializer can write and read, as the element text "1.1.0".
+    /// </summary>
+    [Serializable]
+    public class VersionXml
+    {
+        public VersionXml()
+        {
+        }
+
+        public VersionXml(Version version)
+        {
+            this.Version = version;
+        }
+
+        [XmlIgnore]
+        public Version Version { get; set; }
+
+        [XmlText]
+        public string Value
+        {
+            get { return this.Version?.ToString(); }
+            set { this.Version = string.IsNullOrEmpty(value) ? null : new Version(value); }
+        }
+
+        public static implicit operator Version(VersionXml versionXml)
+        {
+            return versionXml?.Version;
+        }
+
+        public static implicit operator VersionXml(Version version)
+        {
+            return version == null ? null : new VersionXml(version);
+        }
+
+        public override string ToString()
+        {
+            return this.Value;
+        }
+    }
+}
