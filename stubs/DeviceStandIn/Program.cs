@@ -180,7 +180,7 @@ namespace DeviceStandIn
                     maintenance = p[0] == "1";
                     break;
                 case 50:
-                    PutText(Block((beam ? "82;" : "87;") + preset + ";0;0"), 0, 40, v[0]);
+                    PutText(Block((beam ? "82;" : "87;") + preset + ";0;0"), 0, 41, v[0]);
                     break;
                 case 81:
                     preset = int.Parse(p[0]);
@@ -262,18 +262,18 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Name, date and note of a preset as its first blocks hold them: the program's preset
-        /// structs put the name (40 characters) first in the data block of a multi-channel device
-        /// and first in the meta block of a beam, followed there by the change date (20, de-DE) and
-        /// the note (40).
+        /// Name, date and note of a preset as its first blocks hold them, in the program's preset
+        /// structs (zero-terminated text): the name (41 bytes) opens the data block of a
+        /// multi-channel device and the meta block of a beam; the change date (21, de-DE) and the
+        /// note (41) follow it there and open the meta block of a multi-channel device.
         /// </summary>
         static string PresetInfo(int number)
         {
             byte[] meta = Block("82;" + number + ";0;0"), data = Block("87;" + number + ";0;0");
-            string date = GetText(meta, beam ? 40 : 0, 20);
+            string date = GetText(meta, beam ? 41 : 0, 21);
             if (!DateTime.TryParse(date, De, DateTimeStyles.None, out _))
                 date = started.ToString(De);
-            return GetText(beam ? meta : data, 0, 40) + ";" + date + ";" + GetText(meta, beam ? 60 : 20, 40);
+            return GetText(beam ? meta : data, 0, 41) + ";" + date + ";" + GetText(meta, beam ? 62 : 21, 41);
         }
 
         static string GetText(byte[] block, int offset, int length)
