@@ -2,7 +2,7 @@
 // column) as LandeBex finds it on TCP port 23. It keeps in memory what the program sends it
 // (identity, preset meta and data blocks, FIR taps, network, standby, GPIO, auto power-on, firmware
 // blocks) and answers the program's requests from that state. It has no audio path and no sensors,
-// so its level messages report silence.
+// so its level messages report silence at room temperature.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -142,8 +142,17 @@ namespace DeviceStandIn
             if (parts.Length < 3 || !int.TryParse(parts[0], out int number))
                 return;
             string reply;
-            lock (gate)
-                reply = Answer(number, parts[1].Split(';'), parts[2].TrimEnd(';').Split(';'), socket, ref levels);
+            try
+            {
+                lock (gate)
+                    reply = Answer(number, parts[1].Split(';'), parts[2].TrimEnd(';').Split(';'), socket, ref levels);
+            }
+            catch (Exception e)
+            {
+                // A message it cannot read is printed and left unanswered.
+                Console.WriteLine("Not understood: " + e.Message);
+                return;
+            }
             if (reply != null)
                 Send(socket, reply);
         }
