@@ -235,48 +235,6 @@ namespace LandeBex.Commands
             return rv;
         }
 
-        /// <summary>
-        /// Calculates the crc16-checksum of the given bytearray
-        /// </summary>
-        /// <param name="bytes">Bytearray</param>
-        /// <returns>Crc16-Value</returns>
-        private UInt16 calculateCrc(byte[] bytes)
-        {
-            UInt16 crc = 0;
-
-            for (int i = 0; i < 131072; i++)
-            {
-                byte b = bytes[i];
-
-                crc = crc16_update(crc, b);
-            }
-
-            return crc;
-        }
-
-        /// <summary>
-        /// Takes the crc-Value and the given bytevalue an calculates the next part of the crc16-checksum value
-        /// </summary>
-        /// <param name="crc">Crcvalue</param>
-        /// <param name="tmp">Bytevalue</param>
-        /// <returns>Crc16-Value</returns>
-        private UInt16 crc16_update(ushort crc, byte tmp)
-        {
-            // This is a reflected CRC16 step with polynomial 0xA001, working one bit at a time
-            // from the low bit.
-            crc ^= tmp;
-
-            for (int i = 0; i < 8; i++)
-            {
-                if (Convert.ToBoolean(crc & 1))
-                    crc = (ushort)((crc >> 1) ^ 0xA001);
-                else
-                    crc = (ushort)(crc >> 1);
-            }
-
-            return crc;
-        }
-
         void ICommand.Execute(object parameter)
         {
             Execute(null);

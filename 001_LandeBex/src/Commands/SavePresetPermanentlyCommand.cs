@@ -38,15 +38,7 @@ namespace LandeBex.Commands
         /// <returns>Byte array.</returns>
         public static byte[] SerializeMessage<T>(T msg) where T : struct
         {
-            // The size is the marshalled layout from Marshal.SizeOf, which can differ from the
-            // managed size of T.
-            int sz = Marshal.SizeOf(typeof(T));
-            byte[] arr = new byte[sz];
-            IntPtr ptr = Marshal.AllocHGlobal(sz);
-            Marshal.StructureToPtr(msg, ptr, true);
-            Marshal.Copy(ptr, arr, 0, sz);
-            Marshal.FreeHGlobal(ptr);
-            return arr;
+            return SerializeHelper.SerializeMessage(msg);
         }
 
         public async void Execute(object parameter)
