@@ -1,6 +1,6 @@
 using LandeBex.Enums;
 using LandeBex.Misc;
-using LandeBex.Misc.SerializableStructs;
+using static LandeBex.Misc.SerializableStructs;
 using LandeBex.Properties;
 using System;
 using System.Globalization;
