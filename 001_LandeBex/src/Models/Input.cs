@@ -35,11 +35,11 @@ namespace LandeBex.Models
             {
                 if (value < -80.0)
                 {
-                    throw new ArgumentException(string.Format(Resources.MinExceptionString + " " + -80.0 + " dB."));
+                    throw new ArgumentException(string.Format(Resources.MinExceptionString, -80.0) + " dB.");
                 }
                 else if (value > 0)
                 {
-                    throw new ArgumentException(string.Format(Resources.MaxExceptionString + " " + 0 + " dB."));
+                    throw new ArgumentException(string.Format(Resources.MaxExceptionString, 0) + " dB.");
                 }
                 else
                 {

@@ -160,7 +160,7 @@ namespace LandeBex.Models
                 }
                 if (value > maxTilt)
                 {
-                    throw new ArgumentException(string.Format(Properties.Resources.AngleMinExceptionString, maxTilt));
+                    throw new ArgumentException(string.Format(Properties.Resources.AngleMaxExceptionString, maxTilt));
                 }
 
                 tiltAngle = value;

@@ -26,7 +26,7 @@ namespace LandeBex.Models
             set {
                 // Only the upper bound is checked; any negative dB value is accepted.
                 if (value > 0)
-                    throw new ArgumentException(String.Format(Resources.MaxExceptionString + " " + 0.ToString() + " " + "dB."));
+                    throw new ArgumentException(String.Format(Resources.MaxExceptionString, 0) + " dB.");
                 volume = value;
                 OnPropertyChanged("Volume");
                 // Converts dB to a linear amplitude as 10^(dB/20): -80 dB gives 0.0001, -6 dB
