@@ -70,9 +70,9 @@ namespace LandeBex.Views {
             await Task.Run(() => {
                 this.Dispatcher.Invoke(() => {
                     if (selectedDataSheet is MultiDataSheet) {
-                        device = new MultiDevice(deviceType: deviceType, mainViewModel: mainViewModel) { IsDemo = true };
+                        device = new MultiDevice(name: deviceType, mainViewModel: mainViewModel) { IsDemo = true };
                     } else {
-                        device = new BeamDevice(deviceType: deviceType, mainViewModel: mainViewModel) { IsDemo = true };
+                        device = new BeamDevice(name: deviceType, mainViewModel: mainViewModel) { IsDemo = true };
                         (device as BeamDevice).CurrentPreset.BeamParameters.updateBeamSplitPoints();
                         (device as BeamDevice).CurrentPreset.BeamParameters.updateBeamOutputs();
                     }
