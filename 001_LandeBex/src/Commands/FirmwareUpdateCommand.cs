@@ -1,6 +1,5 @@
 using LandeBex.Models;
 using LandeBex.Utils;
-using LandeBex.Utilities.LogDispenser;
 using LandeBex.ViewModels;
 using Microsoft.Win32;
 using System;

@@ -1,7 +1,6 @@
 using LandeBex.Misc;
 using LandeBex.Misc.CRC;
 using LandeBex.Models;
-using LandeBex.Services;
 using LandeBex.ViewModels;
 using LibGIS.Net;
 using MaterialDesignThemes.Wpf.Enums;

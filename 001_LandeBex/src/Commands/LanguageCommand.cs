@@ -1,5 +1,4 @@
 using LandeBex.Cultures;
-using LandeBex.Utilities.LogDispenser;
 using LandeBex.ViewModels;
 using System;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using LandeBex.Models;
-using LandeBex.Services;
 using LandeBex.ViewModels;
 using MaterialDesignThemes.Wpf.Enums;
 using Microsoft.Win32;

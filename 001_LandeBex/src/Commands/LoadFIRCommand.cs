@@ -1,5 +1,4 @@
 using LandeBex.Models;
-using LandeBex.Utilities.LogDispenser;
 using LandeBex.ViewModels;
 using Microsoft.Win32;
 using System;

@@ -690,7 +690,7 @@ namespace LandeBex.Commands
                                                 var newMessage = new Message(
                                                 Message.MessageType.requestNetworkSettings);
                                                 device.sendMessage(
-                                                    newMessage, activateSendMessage: false);
+                                                    newMessage, waitForAnswer: false);
                                                 // This runs on the UI thread and waits for the
                                                 // reply; a null reply throws here and is not caught
                                                 // by Parse.

@@ -2,7 +2,6 @@ using LandeBex.Misc;
 using LandeBex.Models;
 using LandeBex.Properties;
 using LandeBex.ViewModels;
-using LandeBex.ViewModels.Observable;
 using Microsoft.Win32;
 using System;
 using System.Threading.Tasks;

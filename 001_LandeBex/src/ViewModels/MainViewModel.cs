@@ -434,7 +434,7 @@ namespace LandeBex.ViewModels
 
         #region Message Handling
 
-        public void snackbarMessage(object msg, SeverityEnum severity)
+        public void snackbarMessage(object msg, SeverityEnum severity = SeverityEnum.Default)
         {
             snackbarMessageQueue.Enqueue(msg, severity);
         }
