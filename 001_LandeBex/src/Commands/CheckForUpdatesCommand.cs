@@ -53,11 +53,12 @@ namespace LandeBex.Commands
             });
         }
 
-        public void Execute(object parameter)
+        public async void Execute(object parameter)
         {
             try
             {
-                showResult(getNewerVersion());
+                // An unreachable server can take long to give up, so the window stays responsive.
+                showResult(await Task.Run(() => getNewerVersion()));
             }
             catch (Exception e)
             {
