@@ -30,6 +30,7 @@ namespace LandeBex.ViewModels
         public AdminViewModel(MainViewModel mainViewModel)
         {
             this.mainViewModel = mainViewModel;
+            ShowDataSheetsCommand = mainViewModel.ShowDataSheetsCommand;
             AdminModeLockUnlockCommand = new AdminModeLockUnlockCommand(this);
             BeamDeviceOperatorLockUnlockCommand = new BeamDeviceOperatorLockUnlockCommand(this);
         }

@@ -1,6 +1,5 @@
 using LandeBex.Commands;
 using LandeBex.Models;
-using LandeBex.Utilities.Devices;
 using System.ComponentModel;
 
 namespace LandeBex.ViewModels

@@ -146,6 +146,7 @@ namespace LandeBex.ViewModels
 			this.mainViewModel = mainViewModel;
 			this.limiter = limiter;
 
+			ShowLimiterCommand = new ShowLimiterCommand(limiter.Parent, mainViewModel);
 			ResetLimiterCommand = new ResetLimiterCommand(this);
 			SaveLimiterCommand = new SaveLimiterCommand(this.limiter, this);
 			LoadLimiterCommand = new LoadLimiterCommand(this);
