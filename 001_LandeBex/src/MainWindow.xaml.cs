@@ -1,7 +1,6 @@
 using LandeBex.Misc;
 using LandeBex.Models;
 using LandeBex.Properties;
-using LandeBex.Utilities.DataStructures;
 using LandeBex.ViewModels;
 using LandeBex.Views;
 using System;

@@ -725,6 +725,13 @@ namespace LandeBex.Commands
                                                     .StringToByteArrayFastest(values[4]);
                                             }
                                         }
+                                        else
+                                        {
+                                            // A known device may have been changed while it was
+                                            // away, so the user chooses which side wins.
+                                            device.SyncView = new SyncView(device, mainViewModel);
+                                            device.SyncView.Show();
+                                        }
                                         device.IsBusy = false;
                                         // Known devices get an LED-timer message once they are up
                                         // to date.

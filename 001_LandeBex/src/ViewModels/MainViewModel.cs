@@ -275,6 +275,7 @@ namespace LandeBex.ViewModels
 
             // Every serial port change triggers a fresh serial ping for connected units.
             SerialPortService.PortsChanged += SerialPortService_PortsChanged;
+            setup.PropertyChanged += Setup_PropertyChanged;
             ShowCheckForUpdatesCommand.StartSilent();
         }
 
@@ -483,6 +484,47 @@ namespace LandeBex.ViewModels
                 DevicesCV.SortDescriptions.Add(new SortDescription("Type", ListSortDirection.Ascending));
                 DevicesCV.SortDescriptions.Add(new SortDescription("DataSheet.DeviceType", ListSortDirection.Ascending));
                 DevicesCV.Refresh();
+            }));
+        }
+
+        /// <summary>
+        /// The channel strips follow the current device. Every device selected once keeps this
+        /// handler, so only notices of the current one count.
+        /// </summary>
+        private void Setup_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "CurrentDevice")
+                return;
+            if (CurrentDevice != null)
+            {
+                CurrentDevice.PropertyChanged -= CurrentDevice_PropertyChanged;
+                CurrentDevice.PropertyChanged += CurrentDevice_PropertyChanged;
+            }
+            updateChannelControls();
+        }
+
+        private void CurrentDevice_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "CurrentPreset" && sender == CurrentDevice)
+                updateChannelControls();
+        }
+
+        /// <summary>
+        /// Rebuilds one strip per input and output of the current preset. The controls are built on
+        /// the UI thread, and after CurrentDevice is set, because their view models read it.
+        /// </summary>
+        public void updateChannelControls()
+        {
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                InputControls.Clear();
+                OutputControls.Clear();
+                if (CurrentDevice == null)
+                    return;
+                foreach (Input input in CurrentDevice.GetInputs())
+                    InputControls.Add(new InputControl(input, this));
+                foreach (Output output in CurrentDevice.GetOutputs())
+                    OutputControls.Add(new OutputControl(output, this));
             }));
         }
 
