@@ -690,7 +690,7 @@ namespace LandeBex.Commands
                                                 var newMessage = new Message(
                                                 Message.MessageType.requestNetworkSettings);
                                                 device.sendMessage(
-                                                    newMessage, activateSendMessage: false);
+                                                    newMessage, waitForAnswer: false);
                                                 // This runs on the UI thread and waits for the
                                                 // reply; a null reply throws here and is not caught
                                                 // by Parse.
@@ -724,6 +724,13 @@ namespace LandeBex.Commands
                                                 ec.DNSByteArray = Misc.TypeConvertions
                                                     .StringToByteArrayFastest(values[4]);
                                             }
+                                        }
+                                        else
+                                        {
+                                            // A known device may have been changed while it was
+                                            // away, so the user chooses which side wins.
+                                            device.SyncView = new SyncView(device, mainViewModel);
+                                            device.SyncView.Show();
                                         }
                                         device.IsBusy = false;
                                         // Known devices get an LED-timer message once they are up
