@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace LandeBex.Models
@@ -7,6 +9,7 @@ namespace LandeBex.Models
     /// A System.Version that XmlSerializer can write and read, as the element text "1.1.0".
     /// </summary>
     [Serializable]
+    [TypeConverter(typeof(VersionXmlConverter))]
     public class VersionXml
     {
         public VersionXml()
@@ -41,6 +44,22 @@ namespace LandeBex.Models
         public override string ToString()
         {
             return this.Value;
+        }
+    }
+
+    /// <summary>
+    /// Lets the data sheet view edit the version as text, also on a new sheet that has none yet.
+    /// </summary>
+    public class VersionXmlConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            return value is string text ? new VersionXml { Value = text } : base.ConvertFrom(context, culture, value);
         }
     }
 }
