@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using LandeBex.Misc;
 using LandeBex.Misc.CRC;
+using LandeBex.Models;
 using Xunit;
 using static LandeBex.Misc.SerializableStructs;
 
@@ -78,58 +78,85 @@ namespace LandeBex.Tests
         }
     }
 
-    public class SerializableStructsTests
+    /// <summary>
+    /// The preset blocks the device sends are read by the wrappers and written back unchanged.
+    /// </summary>
+    public class PresetWrapperTests
     {
-        private static T Read<T>(byte[] data) where T : struct
+        private static readonly biquad_t[] Biquads = Enumerable.Range(0, 16).Select(i => new biquad_t { b0 = (uint)i, a2 = 0xDEADBEEF }).ToArray();
+
+        private static equalizer_meta_t EqualizerMeta()
         {
-            IntPtr p = Marshal.AllocHGlobal(data.Length);
-            Marshal.Copy(data, 0, p, data.Length);
-            T result = (T)Marshal.PtrToStructure(p, typeof(T));
-            Marshal.FreeHGlobal(p);
-            return result;
+            var equalizer = new equalizer_meta_t { iirFilters = new filter_t[16], firFilters = new filter_t[16], isWindowActivated = true };
+            equalizer.iirFilters[3] = new filter_t { activated = true, f_c = 1000, g = -3.5, q = 0.707, kind = kind_t.Highpass_48dB_Tschebyscheff };
+            return equalizer;
         }
 
         [Fact]
-        public void OutputStructWritesAndReadsBackUnchanged()
+        public void PresetBlockIsReadAndWrittenBackUnchanged()
         {
-            var output = new output_t { name = "Subwoofer left 12345", delay = ReverseBytes(120), level = 0x00000001, mute = true, twoOhmMode = true };
-            output.equalizer.biquads = Enumerable.Range(0, 16).Select(i => new biquad_t { b0 = (uint)i, a2 = 0xDEADBEEF }).ToArray();
+            var output = new output_t { name = "Subwoofer left 12345", equalizer = { biquads = Biquads }, delay = ReverseBytes(120), level = 0x00000001, mute = true, twoOhmMode = true };
             output.limiter.rms_threshold = -12.5f;
             output.limiter.clip_activated = true;
-            byte[] bytes = SerializeHelper.SerializeMessage(output);
-            output_t back = Read<output_t>(bytes);
+            var top = output;
+            top.name = "Top";
+            byte[] bytes = SerializeHelper.SerializeMessage(new preset_basic_t { name = "Preset 1" })
+                .Concat(new byte[] { 1, 0 })
+                .Concat(SerializeHelper.SerializeMessage(new input_t { equalizer = { biquads = Biquads }, mute = true }))
+                .Concat(SerializeHelper.SerializeMessage(top))
+                .Concat(SerializeHelper.SerializeMessage(output)).ToArray();
 
-            Assert.Equal(21 + 16 * 20 + 4 + 45 + 1 + 4 + 2, bytes.Length);
-            Assert.Equal("Subwoofer left 12345", back.name);
-            Assert.Equal(new byte[] { 0, 0, 0, 120 }, bytes.Skip(21 + 320).Take(4));
-            Assert.Equal(15u, back.equalizer.biquads[15].b0);
-            Assert.Equal(-12.5f, back.limiter.rms_threshold);
-            Assert.Equal(bytes, SerializeHelper.SerializeMessage(back));
+            // One input and two outputs: header, routing matrix, input, outputs as the device has them.
+            var wrapper = new PresetWrapper(1, 2);
+            Assert.Equal(41 + 2 + 321 + 2 * 397, wrapper.size());
+            wrapper.fromBytes(bytes);
+            Assert.True(wrapper.Inputs[0].mute);
+            Assert.Equal("Top", wrapper.Outputs[0].name);
+            Assert.Equal("Subwoofer left 12345", wrapper.Outputs[1].name);
+            Assert.Equal(15u, wrapper.Outputs[1].equalizer.biquads[15].b0);
+            Assert.Equal(-12.5f, wrapper.Outputs[1].limiter.rms_threshold);
+            byte[] written = wrapper.toBytes();
+            Assert.Equal(bytes, written);
+            Assert.Equal(new byte[] { 0, 0, 0, 120 }, written.Skip(41 + 2 + 321 + 397 + 21 + 320).Take(4));
         }
 
         [Fact]
-        public void MetaStructsWriteAndReadBackUnchanged()
+        public void PresetMetaBlockIsReadAndWrittenBackUnchanged()
         {
-            var input = new input_meta_t { name = "Mic".PadRight(20) };
-            input.equalizer.iirFilters = new filter_t[16];
-            input.equalizer.firFilters = new filter_t[16];
-            input.equalizer.iirFilters[3] = new filter_t { activated = true, f_c = 1000, g = -3.5, q = 0.707, kind = kind_t.Highpass_48dB_Tschebyscheff };
-            input.equalizer.isWindowActivated = true;
-            byte[] bytes = SerializeHelper.SerializeMessage(input);
-            input_meta_t back = Read<input_meta_t>(bytes);
+            byte[] bytes = SerializeHelper.SerializeMessage(new preset_basic_meta_t { changeDate = "2024-05-01 12:00", note = "Stage" })
+                .Concat(SerializeHelper.SerializeMessage(new input_meta_t { name = "Mic".PadRight(20), equalizer = EqualizerMeta() }))
+                .Concat(SerializeHelper.SerializeMessage(new input_meta_t { name = "Line", equalizer = EqualizerMeta() }))
+                .Concat(SerializeHelper.SerializeMessage(new output_meta_t { name = "Sub", equalizer = EqualizerMeta(), limiter_is_protected = true })).ToArray();
 
-            Assert.Equal(input.equalizer.iirFilters[3], back.equalizer.iirFilters[3]);
-            Assert.Equal("Mic", back.name.TrimEnd());
-            Assert.Equal(bytes, SerializeHelper.SerializeMessage(back));
+            var meta = new PresetMetaWrapper(2, 1);
+            Assert.Equal(bytes.Length, meta.size());
+            meta.fromBytes(bytes);
+            Assert.Equal(EqualizerMeta().iirFilters[3], meta.InputMetas[0].equalizer.iirFilters[3]);
+            Assert.Equal("Mic", meta.InputMetas[0].name.TrimEnd());
+            Assert.Equal("Line", meta.InputMetas[1].name);
+            Assert.True(meta.OutputMetas[0].limiter_is_protected);
+            Assert.Equal(bytes, meta.toBytes());
+        }
 
+        [Fact]
+        public void BeamPresetMetaBlockIsReadAndWrittenBackUnchanged()
+        {
             var control = new beam_control_meta_t { beams = new beam_meta_t[4], optimization = 3 };
             for (int i = 0; i < 4; i++)
-                control.beams[i].equalizer = input.equalizer;
+                control.beams[i].equalizer = EqualizerMeta();
             control.beams[2].beamAngle = -12.25;
             control.limiter.rms_threshold = -20.5;
-            bytes = SerializeHelper.SerializeMessage(control);
-            Assert.Equal(bytes, SerializeHelper.SerializeMessage(Read<beam_control_meta_t>(bytes)));
-            Assert.Equal(-12.25, Read<beam_control_meta_t>(bytes).beams[2].beamAngle);
+            byte[] bytes = SerializeHelper.SerializeMessage(new beam_preset_basic_meta_t { name = "Beam", changeDate = "2024-05-01 12:00", note = "" })
+                .Concat(SerializeHelper.SerializeMessage(new beam_input_meta_t { name = "In 1", equalizer = EqualizerMeta() }))
+                .Concat(SerializeHelper.SerializeMessage(new beam_input_meta_t { name = "In 2", equalizer = EqualizerMeta(), delay = 2.5 }))
+                .Concat(SerializeHelper.SerializeMessage(control)).ToArray();
+
+            var meta = new BeamPresetMetaWrapper(2);
+            Assert.Equal(bytes.Length, meta.size());
+            meta.fromBytes(bytes);
+            Assert.Equal(2.5, meta.InputMetas[1].delay);
+            Assert.Equal(-12.25, meta.BeamControlMeta.beams[2].beamAngle);
+            Assert.Equal(bytes, meta.toBytes());
         }
     }
 }
