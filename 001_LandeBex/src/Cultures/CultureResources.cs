@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Globalization;
-using System.Windows;
-using System.Windows.Data;
 
 namespace LandeBex.Cultures
 {
     /// <summary>
     /// The cultures the interface is translated into and the switch between them. XAML reads the
-    /// strings through an ObjectDataProvider with the key "Resources" that calls
-    /// GetResourceInstance; ChangeCulture refreshes it, so every bound string changes at once.
+    /// strings through x:Static when a window loads, so windows opened after the switch show it.
     /// </summary>
     public class CultureResources
     {
@@ -23,16 +20,9 @@ namespace LandeBex.Cultures
             new CultureInfo("ko-KR")
         };
 
-        public Properties.Resources GetResourceInstance()
-        {
-            return new Properties.Resources();
-        }
-
         public static void ChangeCulture(CultureInfo culture)
         {
             Properties.Resources.Culture = culture;
-            // Without the provider (no application resources yet) only code reads the new culture.
-            (Application.Current?.TryFindResource("Resources") as ObjectDataProvider)?.Refresh();
         }
     }
 }
