@@ -677,6 +677,8 @@ namespace LandeBex.Commands
                                     {
                                         if (device.FirmwareUpdateSuccessful == true)
                                         {
+                                            // Read once: later reconnects offer the sync again.
+                                            device.FirmwareUpdateSuccessful = false;
                                             device.ConnectionStatus =
                                                 Enums.ConnectionStatus.online_saved;
                                             //Request network-settings from ethernet device
