@@ -3735,7 +3735,7 @@ namespace LandeBex.Models
 
             plotModelBeamSPL.Series.Add(listeningPlotArea);
 
-            OnPropertyChanged("plotModelBeamSPL");
+            OnPropertyChanged("PlotModelBeamSPL");
         }
 
         public void updatePlotsAsync()
