@@ -51,7 +51,6 @@ namespace LandeBex.Commands
             if (openFileDialog1.ShowDialog() == false || openFileDialog1.FileNames.Length != beam.DataSheet.NumberOfOutputs)
                 return;
 
-            double[] fir_coefficients = new double[beam.DataSheet.NumberOfFIRFilterTaps];
             string[] filenames = new string[beam.DataSheet.NumberOfOutputs];
 
             try
@@ -75,6 +74,7 @@ namespace LandeBex.Commands
 
                     string filename = filenames[output.Number - 1];
                     output.Equalizer.CoefficientPath = Path.GetFileNameWithoutExtension(filename);
+                    double[] fir_coefficients = new double[beam.DataSheet.NumberOfFIRFilterTaps];
 
                     using (TextReader reader = File.OpenText(filename))
                     {
@@ -86,8 +86,7 @@ namespace LandeBex.Commands
 
                         int id = 0;
                         // A file with more lines than NumberOfFIRFilterTaps overflows the array
-                        // and throws. Shorter files leave the rest of the array unchanged from the
-                        // previous output.
+                        // and throws. Shorter files leave the rest of the array at zero.
                         while ((text = reader.ReadLine()) != null)
                         {
                             double value = double.Parse(text, provider);
@@ -107,9 +106,9 @@ namespace LandeBex.Commands
 
 
                     output.Equalizer.setFIRBypassed(false, true, false);
-                    output.Equalizer.FirType = FIRTypeEnum.arbitrary;
-                    // The same array instance is assigned to every output.
-                    output.Equalizer.FirCoefficients = fir_coefficients;
+                    // Each output gets its own array, kept as protected arbitrary taps (as
+                    // LoadFIRCommand does), so later FIR calculations keep them.
+                    output.Equalizer.ProtectedFirCoefficients = fir_coefficients;
                 }
             }
             catch (Exception e)
