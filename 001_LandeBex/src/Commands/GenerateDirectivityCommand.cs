@@ -103,8 +103,8 @@ namespace LandeBex.Commands
             double[] internFrequency = new double[internDataCount];
             Complex[] internData = new Complex[internDataCount];
             Complex[,] internArray = new Complex[internAngleCount, xAngles.Length];
-            // From here the variable counts angle blocks. It starts at -1 so that the first
-            // "Param_Coord_x3" header makes it 0.
+            // From here the variable is the index of the current angle block, and at the end that
+            // of the last one. It starts at -1 so that the first "Param_Coord_x3" header makes it 0.
             internAngleCount = -1;
             string matchTag = "Param_Coord_x3";
 
@@ -164,7 +164,7 @@ namespace LandeBex.Commands
 
             // The header row lists the grid frequencies, and each later row holds one angle's
             // values formatted as magnitude followed by a signed imaginary part.
-            for (int ii = 0; ii < internAngleCount; ii++)
+            for (int ii = 0; ii <= internAngleCount; ii++)
             {
                 for (int jj = 0; jj < xAngles.Length; jj++)
                 {
@@ -172,7 +172,7 @@ namespace LandeBex.Commands
                 }
                 outListString += String.Join(" ", dataArray);
 
-                if (ii != internAngleCount - 1)
+                if (ii != internAngleCount)
                     outListString += "\n";
             }
 
