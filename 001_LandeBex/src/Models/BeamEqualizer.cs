@@ -305,12 +305,13 @@ namespace LandeBex.Models
         }
 
         /// <summary>
-        /// Removes the beam filter from the list first, then takes its per-channel filters out of
-        /// each channel's equalizer.
+        /// Removes the beam filter from the list first and frees its slots, then takes its
+        /// per-channel filters out of each channel's equalizer.
         /// </summary>
         public void removeIIRBeamFilter(BeamFilter beamFilter)
         {
             IIRFilters.Remove(beamFilter);
+            freeIIRNumber(beamFilter);
             foreach (var item in beamFilter.Filters)
             {
                 item.Parent.getChannel().Equalizer.removeIIRFilter(item);
