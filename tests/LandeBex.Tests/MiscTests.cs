@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
+using LandeBex.Enums;
 using LandeBex.Misc;
 using LandeBex.Misc.CRC;
 using LandeBex.Models;
@@ -136,6 +138,17 @@ namespace LandeBex.Tests
             Assert.Equal("Line", meta.InputMetas[1].name);
             Assert.True(meta.OutputMetas[0].limiter_is_protected);
             Assert.Equal(bytes, meta.toBytes());
+        }
+
+        [Fact]
+        public void NewEqualizerAndZeroedMetaBlockAreLinearPhase()
+        {
+            // The constructor (which needs WPF here) leaves firType at its default.
+            var equalizer = (Equalizer)FormatterServices.GetUninitializedObject(typeof(Equalizer));
+            Assert.Equal(FIRTypeEnum.linphase, equalizer.FirType);
+            var meta = new PresetMetaWrapper(1, 1);
+            meta.fromBytes(new byte[meta.size()]);
+            Assert.Equal(FIRTypeEnum.linphase, meta.OutputMetas[0].equalizer.firType);
         }
 
         [Fact]
