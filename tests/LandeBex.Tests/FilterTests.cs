@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Numerics;
+using System.Runtime.Serialization;
 using LandeBex.Interfaces;
 using LandeBex.Models;
 using Xunit;
@@ -8,7 +9,8 @@ using Xunit;
 namespace LandeBex.Tests
 {
     /// <summary>
-    /// The biquads the equalizer's IIR filters compute for the device and the curves it plots.
+    /// The biquads the equalizer's IIR filters compute for the device and the curves it plots,
+    /// and the taps of its FIR.
     /// </summary>
     public class FilterTests
     {
@@ -36,6 +38,12 @@ namespace LandeBex.Tests
             public override void generateMessage() { }
         }
 
+        private class TestPeakPhase : PeakPhaseFilter
+        {
+            public TestPeakPhase() : base(KindEnum.FIRFilter, 1000, 2, 6, true, new Parent48k()) { }
+            public override void generateMessage() { }
+        }
+
         /// <summary>Response of the biquad at f for 48 kHz.</summary>
         private static Complex Response(Biquad b, double f)
         {
@@ -53,6 +61,26 @@ namespace LandeBex.Tests
             Assert.Equal(6.0, 20 * Math.Log10(peak.transferFuncMagnitude(1000)), 6);
             Assert.Equal(0.0, peak.transferFuncPhase(1000), 6);
             Assert.Equal(Response(peak.Biquad, 500).Phase, peak.transferFuncPhase(500), 2);
+        }
+
+        [Fact]
+        public void PeakPhaseFirMatchesItsTransferFunctionAtItsFrequency()
+        {
+            // calcFIRCoefficients needs a Channel, which needs WPF: the spectrum is built here as it
+            // builds it (upper half the conjugate of the mirrored lower half), then the equalizer's
+            // own inverse transform and FIR response run on it.
+            const int taps = 1024;
+            var filter = new TestPeakPhase();
+            var spectrum = new Complex[taps];
+            for (int n = 0; n < taps; n++)
+                spectrum[n] = n <= taps / 2 ? filter.transferFuncValue(48000.0 / taps * n) : Complex.Conjugate(spectrum[taps - n]);
+            var equalizer = (Equalizer)FormatterServices.GetUninitializedObject(typeof(Equalizer));
+            double[] coefficients = equalizer.calcImpulseResponse(spectrum, taps);
+            // The taps are centred on taps / 2, and the response counts the phase from -taps.
+            Complex response = equalizer.calcFIRTransferFunctionValue(1000.0 / 48000, coefficients)
+                * Complex.FromPolarCoordinates(1, -Math.PI * 1000 / 48000 * taps);
+            Assert.Equal(0.0, 20 * Math.Log10(response.Magnitude), 2);
+            Assert.Equal(filter.transferFuncPhase(1000), response.Phase, 2);
         }
 
         [Fact]

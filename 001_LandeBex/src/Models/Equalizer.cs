@@ -803,12 +803,9 @@ namespace LandeBex.Models
                         }
                         else
                         {
-                            // Fills the upper half of the spectrum from the mirrored lower half so
-                            // the inverse transform yields real taps. Only the real part minus the
-                            // imaginary part is kept, so this bin ends up with a zero imaginary
-                            // part.
-                            points[n] = points[numberOfFIRFilterTaps - n].Real -
-                                points[numberOfFIRFilterTaps - n].Imaginary;
+                            // Fills the upper half of the spectrum with the complex conjugate of the
+                            // mirrored lower half so the inverse transform yields real taps.
+                            points[n] = Complex.Conjugate(points[numberOfFIRFilterTaps - n]);
                         }
                     }
                     firCoefficients = this.calcImpulseResponse(points, numberOfFIRFilterTaps);
@@ -1051,7 +1048,7 @@ namespace LandeBex.Models
             for (int i = 0; i < numberOfTaps; i++)
             {
                 result += transferFunction[i].Real * Math.Cos(amplitude * i);
-                result += transferFunction[i].Imaginary * Math.Sin(amplitude * i);
+                result -= transferFunction[i].Imaginary * Math.Sin(amplitude * i);
             }
             result *= normalizationFactor;
 
@@ -1061,7 +1058,7 @@ namespace LandeBex.Models
         /// <summary>
         /// Reads the child elements of one Filter element into local values, then builds the filter
         /// from its Type attribute. Both English and German display names are accepted. Brickwall
-        /// filters are always FIR and Allpass is always IIR, whatever kind is passed in.
+        /// and Peak-Phase filters are always FIR and Allpass is always IIR, whatever kind is passed in.
         /// </summary>
         private static Filter consumeFilter(XmlReader reader, Equalizer equalizer, Filter.KindEnum kind)
         {
@@ -1139,6 +1136,8 @@ namespace LandeBex.Models
                 case "Brickwall Lowpass": result = new BrickLowpass(Filter.KindEnum.FIRFilter, frequency, activated, equalizer);
                     break;
                 case "Allpass": result = new Allpass(Filter.KindEnum.IIRFilter, frequency, qualityFactor, activated, equalizer);
+                    break;
+                case "Peak-Phase": result = new PeakPhaseFilter(Filter.KindEnum.FIRFilter, frequency, qualityFactor, gain, activated, equalizer);
                     break;
                 default:
                     // An unknown type throws, which aborts the whole preset load.
