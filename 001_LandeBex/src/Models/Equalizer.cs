@@ -401,7 +401,6 @@ namespace LandeBex.Models
                     }
                 }
 
-                int numberOfUsedFilters = this.numberOfUsedIIRFilters();
                 int numberOfIIRFilters = this.parent.Parent.getDatasheet().NumberOfIIRFilters;
 
                 Message.MessageType messageType;
@@ -414,10 +413,11 @@ namespace LandeBex.Models
                     messageType = Message.MessageType.refreshBiquadOfOutput;
                 }
 
-                // Slots above the used count are reset to unit biquads. This assumes the used
-                // slots start at 0 with no gaps.
-                for (int i = numberOfUsedFilters; i < numberOfIIRFilters; i++)
+                // Only the unused slots are reset to unit biquads, wherever the used ones lie.
+                for (int i = 0; i < numberOfIIRFilters; i++)
                 {
+                    if (this.numbers[i])
+                        continue;
                     Message message = new Message(messageType, new object[] { parent.Number, i }, new object[] { 1.0, 0.0, 0.0, 0.0, 0.0 });
                     this.parent.Parent.sendMessage(message);
                 }
