@@ -60,6 +60,8 @@ namespace LandeBex.Commands
       catch (Exception error)
       {
         this.limiterViewModel.MainViewModel.snackbarMessage( error );
+        this.limiterViewModel.Limiter.Parent.Parent.SetSendMessagesActivated( true );
+        this.limiterViewModel.MainViewModel.CurrentDevice.sendMessage( new Message( Message.MessageType.controlLEDTimer, true ) );
       }
     }
   }
