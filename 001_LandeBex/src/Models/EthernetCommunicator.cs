@@ -162,9 +162,10 @@ namespace LandeBex.Models
                 if (cts_Async != null)
                 {
                     cts_Async?.Cancel();
-                    // Busy-waits until the loop has noticed the cancellation and returned; the
-                    // task must not be disposed while running.
-                    while (!(networkReadTask?.Status == TaskStatus.RanToCompletion)) { }
+                    // Busy-waits until the task has completed in any way: the loop has noticed the
+                    // cancellation and returned, or the task was cancelled before it ran. It must
+                    // not be disposed while running.
+                    while (!networkReadTask.IsCompleted) { }
                     networkReadTask.Dispose();
                     cts_Async?.Dispose();
                     cts_Async = null;
