@@ -92,6 +92,10 @@ namespace LandeBex.Models
             {
                 Message message;
 
+                // The preset selector pushes null into the previous device when the current device
+                // changes; that is no change of preset.
+                if (value == null)
+                    return;
                 // When everything is already saved, the preset loads at once without a dialog.
                 if (connectionStatus == ConnectionStatus.online_saved)
                 {

@@ -58,6 +58,10 @@ namespace LandeBex.Models
             }
             set
             {
+                // The preset selector pushes null into the previous device when the current device
+                // changes; that is no change of preset.
+                if (value == null)
+                    return;
                 // When nothing is unsaved the preset switches straight away; otherwise the user
                 // decides whether the device first stores its current state permanently.
                 if (connectionStatus == ConnectionStatus.online_saved )
