@@ -29,4 +29,19 @@ namespace LandeBex.Tests
             Assert.Equal("6(5)0+#\r\n", "6(5)0+#\r\n".TrimStart(MessageHelper.Termination));
         }
     }
+
+    /// <summary>
+    /// The log templates and SaveMessageLogCommand show MsgString and Description.
+    /// </summary>
+    public class MessageLogTests
+    {
+        [Fact]
+        public void ErrorEntryAddedToTheLogShowsItsText()
+        {
+            // As RefreshDevicesCommand and the devices' ParseMessage log an error.
+            var error = new Models.Message(Models.Message.MessageType.error, "Fehlerhafte Nachricht empfangen:\n\"99(1)\".");
+            Assert.Equal("Fehlerhafte Nachricht empfangen:\n\"99(1)\".", error.MsgString);
+            Assert.Equal(error.MsgString, error.Description);
+        }
+    }
 }

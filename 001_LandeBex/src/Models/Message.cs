@@ -268,6 +268,10 @@ namespace LandeBex.Models
             this.parameters = parameters;
             this.values = values;
             this.type = type;
+            // An error is logged without CreateMessageString, so it carries its text from the
+            // start, as CreateMessageString would set it.
+            if (type == MessageType.error)
+                this.msgString = this.description = (string)parameters[0];
         }
 
         #region PropertyChanged
