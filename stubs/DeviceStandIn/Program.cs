@@ -213,6 +213,10 @@ namespace DeviceStandIn
                 case 72:
                     return (number + 1) + "(256)" + Sector((number == 70 ? "31;" : "11;") + p[0] + ";" + p[1] + ";0", int.Parse(p[2]));
                 case 97:
+                    // Block 0 starts an update, which writes into an erased image.
+                    if (p[0] == "0")
+                        for (int k = 0; k < ucImage.Length; k++)
+                            ucImage[k] = 0xFF;
                     FromHex(v[0]).CopyTo(ucImage, int.Parse(p[0]) * 256);
                     return "6(97)" + p[0];
                 case 98:

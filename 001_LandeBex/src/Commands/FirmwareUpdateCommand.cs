@@ -135,6 +135,9 @@ namespace LandeBex.Commands
             }
             catch (Exception e)
             {
+                // Within the total firmware update the sequence shows the error and ends.
+                if (parameter != null)
+                    throw;
                 mainViewModel.snackbarMessage(e);
             }
             finally

@@ -125,6 +125,10 @@ namespace LandeBex.Commands
             }
             catch (Exception e)
             {
+                device.closeProgressView();
+                // Within the total firmware update the sequence shows the error and ends.
+                if (parameter != null)
+                    throw;
                 mainViewModel.snackbarMessage(e);
             }
             finally

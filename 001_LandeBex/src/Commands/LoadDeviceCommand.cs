@@ -81,11 +81,14 @@ namespace LandeBex.Commands
       }
       catch(Exception error)
       {
+        this.currentDevice.SendMessagesActivated = true;
+        // Within the total firmware update the sequence shows the error and ends.
+        if (this.runningFirmwareUpdateSequence)
+          throw;
         if (error.Message == Resources.FileVersionDoesNotMatch)
           this.mainViewModel.snackbarMessage( Resources.FileVersionDoesNotMatch, MaterialDesignThemes.Wpf.Enums.SeverityEnum.Warning );
         else
           this.mainViewModel.snackbarMessage( error.Message, MaterialDesignThemes.Wpf.Enums.SeverityEnum.Warning );
-        this.currentDevice.SendMessagesActivated = true;
         Message msg = new Message( Message.MessageType.controlLEDTimer, true );
         this.currentDevice.sendMessage( msg );
       }

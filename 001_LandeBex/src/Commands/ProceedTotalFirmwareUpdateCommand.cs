@@ -57,12 +57,16 @@ namespace LandeBex.Commands
                 await mainViewModel.SaveFactoryPresetsCommand.Execute(new object[] { device, true });
                 await mainViewModel.LoadDeviceCommand.Execute(new object[] { device, true, true });
 
+                // The update is complete: the device takes the data sheet's latest version as its own.
+                Message msg = new Message(Message.MessageType.firmwareUpdateFinished, new object[] { }, new object[] { device.DataSheet.LatestFirmwareVersion });
+                device.sendMessage(msg);
+
                 // The next handshake reads FirmwareUpdateSuccessful: the device then counts as
                 // saved and its network settings are read again.
                 device.FirmwareUpdateNotFinished = false;
                 device.FirmwareUpdateSuccessful = true;
 
-                Message msg = new Message(Message.MessageType.controlLEDTimer, true);
+                msg = new Message(Message.MessageType.controlLEDTimer, true);
                 device.sendMessage(msg);
                 mainViewModel.snackbarMessage(Resources.FirmwareUpdateSuccessful, MaterialDesignThemes.Wpf.Enums.SeverityEnum.Success);
             }

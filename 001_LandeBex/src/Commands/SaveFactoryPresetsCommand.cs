@@ -85,7 +85,8 @@ namespace LandeBex.Commands
                 using (XmlReader reader = XmlReader.Create(fileName))
                 {
                     // The first node must be a Version processing instruction with value "1.1".
-                    // Anything else throws and ends in the ErrorLoadDevice snackbar.
+                    // Anything else throws and ends in the ErrorLoadDevice snackbar, or within the
+                    // total firmware update in the sequence's error.
                     reader.Read();
                     if (reader.NodeType == XmlNodeType.ProcessingInstruction && reader.Name == "Version")
                     {
@@ -115,6 +116,9 @@ namespace LandeBex.Commands
             }
             catch (Exception)
             {
+                // Within the total firmware update the sequence shows the error and ends.
+                if (parameter != null)
+                    throw;
                 mainViewModel.snackbarMessage(Properties.Resources.ErrorLoadDevice, MaterialDesignThemes.Wpf.Enums.SeverityEnum.Error);
             }
             finally

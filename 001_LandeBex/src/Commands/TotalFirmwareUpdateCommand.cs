@@ -57,7 +57,8 @@ namespace LandeBex.Commands
             {
                 device.IsBusy = true;
                 mainViewModel.IsFirmwareUpdateRunning = true;
-                // While this is set, the steps below keep their success messages back.
+                // While this is set, the steps below keep their success messages back; a failing
+                // step throws, which ends the sequence here with its error shown.
                 device.FirmwareUpdateNotFinished = true;
                 device.FirmwareUpdateSuccessful = false;
 
