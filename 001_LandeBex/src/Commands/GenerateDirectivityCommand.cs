@@ -210,7 +210,7 @@ namespace LandeBex.Commands
             Complex lowerValue = decimateArray[closestElement];
             Complex upperValue = decimateArray[((closestElement + 1) < (mainViewModel.CurrentDevice as BeamDevice).FrequencySteps) ? (closestElement + 1) : closestElement];
 
-            return lowerValue + (upperValue - lowerValue) * (Complex)(targetFrequency / frequencyStepSize - closestElement);
+            return lowerValue + (upperValue - lowerValue) * (Complex)((targetFrequency - rawFrequencyVector[closestElement]) / frequencyStepSize);
         }
 
         /// <summary>

@@ -527,14 +527,14 @@ namespace LandeBex.Models
                     for (int filterIndex = 0; filterIndex < parent.DataSheet.NumberOfFIRFilterTaps; filterIndex++)
                     {
                         double[] subArray1 = new double[this.beamParameters.Beams[0].SpeakerNumber];
-                        double[] subArray2 = new double[this.beamParameters.Beams[0].SpeakerNumber];
+                        double[] subArray2 = new double[this.beamParameters.Beams[1].SpeakerNumber];
                         Array.Copy(_tapOutput.GetColumn<double>(filterIndex).ToArray<double>(), 0, subArray1, 0, this.beamParameters.Beams[0].SpeakerNumber);
                         maxNum = 0.5 * subArray1.Sum();
                         for (int i = 0; i < this.beamParameters.Beams[0].SpeakerNumber; i++)
                         {
                             _tapOutput[i, filterIndex] = _tapOutput[i, filterIndex] / maxNum;
                         }
-                        Array.Copy(_tapOutput.GetColumn<double>(filterIndex).ToArray<double>(), this.beamParameters.Beams[0].SpeakerNumber - 1, subArray2, 0, this.beamParameters.Beams[0].SpeakerNumber);
+                        Array.Copy(_tapOutput.GetColumn<double>(filterIndex).ToArray<double>(), this.beamParameters.Beams[0].SpeakerNumber, subArray2, 0, this.beamParameters.Beams[1].SpeakerNumber);
                         maxNum = 0.5 * subArray2.Sum();
                         for (int i = this.beamParameters.Beams[0].SpeakerNumber; i < parent.DataSheet.NumberOfOutputs; i++)
                         {
