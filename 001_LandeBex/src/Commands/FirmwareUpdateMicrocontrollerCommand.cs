@@ -105,7 +105,7 @@ namespace LandeBex.Commands
                 if (device.IsEthernetCommunicator)
                 {
                     //10 sec for reset + 10sec for rebooting + 5 extra sec
-                    Thread.Sleep(25000);
+                    await Task.Delay(25000);
                 }
                 else
                 {
