@@ -37,17 +37,17 @@ namespace LandeBex.Commands
                 OpenFileDialog openFileDialog = new OpenFileDialog();
                 openFileDialog.Filter = Properties.Resources.AllSupportedImageFormats + "|*.jpg;*.jpeg;*.png|JPEG (*.jpg;*.jpeg)|*.jpg;*.jpeg|Portable Network Graphic (*.png)|*.png";
                 openFileDialog.Title = Properties.Resources.LoadImage;
-                // The dialog starts in the images folder because only files under that path are
-                // accepted.
+                // The dialog starts in the images folder because only files directly in that folder
+                // are accepted.
                 openFileDialog.InitialDirectory = System.IO.Path.Combine(Setup.LandeBexFolder,"images");
                 if (openFileDialog.ShowDialog() == true)
                 {
                     // Only the file name is stored, so the image is found relative to the images
                     // folder.
                     string safeFileName = openFileDialog.SafeFileName;
-                    // The prefix check is case-sensitive, so a path that names the same folder in
+                    // The folder check is case-sensitive, so a path that names the same folder in
                     // different case is rejected.
-                    if (openFileDialog.FileName.StartsWith(System.IO.Path.Combine(Setup.LandeBexFolder, "images")))
+                    if (System.IO.Path.GetDirectoryName(openFileDialog.FileName) == System.IO.Path.Combine(Setup.LandeBexFolder, "images"))
                     {
                         dataSheetViewModel.SelectedDataSheet.ImageFileName = safeFileName;
                     }
