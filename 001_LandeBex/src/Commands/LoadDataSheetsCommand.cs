@@ -49,10 +49,18 @@ namespace LandeBex.Commands
           return;
 
         List<DataSheet> datasheets;
-        if (Path.GetExtension( filename ) == ".dsxml")
-          datasheets = Serializer.DeSerializeObject<List<Models.DataSheet> >( filename );
-        else
-          datasheets = BinarySerializer.ReadFromBinaryFile<List<DataSheet>>( filename );
+        try
+        {
+          if (Path.GetExtension( filename ) == ".dsxml")
+            datasheets = Serializer.DeSerializeObject<List<Models.DataSheet> >( filename );
+          else
+            datasheets = BinarySerializer.ReadFromBinaryFile<List<DataSheet>>( filename );
+        }
+        catch (Exception ex)
+        {
+          MessageBox.Show( "Datenblätter konnten nicht geladen werden: " + ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error );
+          return;
+        }
 
         ObservableCollection<DataSheet> datasheetobservable = new ObservableCollection<DataSheet>();
         foreach (DataSheet data in datasheets)
