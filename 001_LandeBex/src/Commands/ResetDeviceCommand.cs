@@ -37,20 +37,20 @@ namespace LandeBex.Commands
 
         public async void Execute(object parameter)
         {
-            // A null parameter means the current device. Otherwise the parameter is taken as the
-            // Device to reset.
+            // A parameter that is not a Device means the current device. Otherwise the parameter
+            // is taken as the Device to reset.
             if (parameter == null)
             {
                 device = mainViewModel.CurrentDevice;
             }
             else
             {
-                device = parameter as Device;
+                device = parameter as Device ?? mainViewModel.CurrentDevice;
             }
             device.IsBusy = true;
             // A null parameter converts to false, so a call without an argument always asks for
             // confirmation.
-            if (Convert.ToBoolean(parameter) == true || MessageBox.Show(Properties.Resources.AreYouSure, Properties.Resources.ResetDevice, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
+            if ((!(parameter is Device) && Convert.ToBoolean(parameter) == true) || MessageBox.Show(Properties.Resources.AreYouSure, Properties.Resources.ResetDevice, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
             {
                 try
                 {
