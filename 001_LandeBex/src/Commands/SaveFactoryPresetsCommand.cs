@@ -103,8 +103,14 @@ namespace LandeBex.Commands
                     // Sending is off while the file is parsed, so building readMultiDevice sends
                     // nothing to the device.
                     device.SendMessagesActivated = false;
-                    readMultiDevice = MultiDevice.readFromDocument(mainViewModel.CurrentDevice.DataSheet.DeviceType, mainViewModel, reader);
-                    device.SendMessagesActivated = true;
+                    try
+                    {
+                        readMultiDevice = MultiDevice.readFromDocument(device.DataSheet.DeviceType, mainViewModel, reader);
+                    }
+                    finally
+                    {
+                        device.SendMessagesActivated = true;
+                    }
                 }
                 device.createAndShowProgressView(6);
                 // The transfer runs on a worker thread, and device.Progress is set from there.
