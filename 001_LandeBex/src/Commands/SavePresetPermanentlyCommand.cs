@@ -16,7 +16,6 @@ namespace LandeBex.Commands
     public class SavePresetPermanentlyCommand : ICommand
     {
         private MainViewModel mainViewModel;
-        private Device device;
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }
@@ -43,6 +42,7 @@ namespace LandeBex.Commands
 
         public async void Execute(object parameter)
         {
+            Device device = null;
             try
             {
                 if (parameter == null)
