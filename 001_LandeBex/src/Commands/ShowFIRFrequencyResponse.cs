@@ -21,15 +21,15 @@ namespace LandeBex.Commands
 
         public bool CanExecute(object parameter)
         {
-            // Disabled while coefficients are protected. With no-op handlers, WPF does not requery
-            // this.
+            // Disabled while coefficients are protected. WPF requeries this through
+            // CommandManager.RequerySuggested.
             return !equalizerViewModel.Equalizer.AreCoefficientsProtected;
         }
 
         public event EventHandler CanExecuteChanged
         {
-            add { }
-            remove { }
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
         }
 
         public void Execute(object parameter)
