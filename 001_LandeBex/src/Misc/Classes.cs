@@ -166,6 +166,7 @@ namespace LandeBex.Misc {
         }
 
         public SelectablePointAnnotation(Filter f, EqualizerViewModel equalizerViewModel) {
+            this.filter = f;
             this.equalizerViewModel = equalizerViewModel;
             MouseDown += SelectablePointAnnotation_MouseDown;
             MouseMove += SelectablePointAnnotation_MouseMove;
