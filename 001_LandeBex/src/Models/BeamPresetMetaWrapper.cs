@@ -1643,6 +1643,7 @@ namespace LandeBex.Models
                                     template = Enums.TemplateFilterEnum.Allpass;
                                     break;
                                 case SerializableStructs.kind_t.Bandpass:
+                                    template = Enums.TemplateFilterEnum.Bandpass;
                                     break;
                                 case SerializableStructs.kind_t.BrickLowpass:
                                     template = Enums.TemplateFilterEnum.BrickLowpass;
