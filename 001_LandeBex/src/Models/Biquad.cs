@@ -187,11 +187,10 @@ namespace LandeBex.Models
         public string toEthernetString()
         {
             {
-                // Sends five raw, unnormalised values and leaves out a_0, so the receiver must get
-                // coefficients already scaled to a_0 = 1. Numbers are written with the current
-                // culture, so a comma decimal separator would clash with nothing but can differ
-                // from '.'.
-                return this.b_0 + ";" + this.b_1 + ";" + this.b_2 + ";" + this.a_1 + ";" + this.a_2;
+                // Sends five values divided by a_0 and leaves out a_0, since after scaling it is 1.
+                // Numbers are written with the current culture, so a comma decimal separator would
+                // clash with nothing but can differ from '.'.
+                return (this.b_0 / this.a_0) + ";" + (this.b_1 / this.a_0) + ";" + (this.b_2 / this.a_0) + ";" + (this.a_1 / this.a_0) + ";" + (this.a_2 / this.a_0);
             }         
         }
     }
