@@ -514,7 +514,7 @@ namespace LandeBex.Models
           var holdTime = (double)message.Values[1];
           var attack = (int)message.Values[2];
           int bypass = (bool)message.Values[3] == true ? 1 : 0;
-          message.MsgString = "17(" + pLCurve.ToString() + ")" + isActive.ToString() + ";" + holdTime.ToString() + ";" + attack.ToString() + ";" + bypass.ToString();
+          message.MsgString = "17(" + pLCurve.ToString() + ")" + isActive.ToString() + ";" + holdTime.ToString(CultureInfo.InvariantCulture) + ";" + attack.ToString() + ";" + bypass.ToString();
           message.Description = "Peak limiter curve of output " + pLCurve.ToString() + " changed";
           break;
         case Message.MessageType.changePeakLimiterCurveOfInput:
@@ -523,7 +523,7 @@ namespace LandeBex.Models
           holdTime = (double)message.Values[1];
           attack = (int)message.Values[2];
           bypass = (bool)message.Values[3] == true ? 1 : 0;
-          message.MsgString = "37(" + pLCurveInp.ToString() + ")" + isActive.ToString() + ";" + holdTime.ToString() + ";" + attack.ToString() + ";" + bypass.ToString();
+          message.MsgString = "37(" + pLCurveInp.ToString() + ")" + isActive.ToString() + ";" + holdTime.ToString(CultureInfo.InvariantCulture) + ";" + attack.ToString() + ";" + bypass.ToString();
           message.Description = "Peak limiter curve of input " + pLCurveInp.ToString() + " changed";
           break;
         case Message.MessageType.changeRMSLimiterCurveOfOutput:
@@ -532,7 +532,7 @@ namespace LandeBex.Models
           var waitTime = (double)message.Values[1];
           var release = (int)message.Values[2];
           bypass = (bool)message.Values[3] == true ? 1 : 0;
-          message.MsgString = "18(" + rMSCurve.ToString() + ")" + isActive.ToString() + ";" + waitTime.ToString() + ";" + release.ToString() + ";" + bypass.ToString();
+          message.MsgString = "18(" + rMSCurve.ToString() + ")" + isActive.ToString() + ";" + waitTime.ToString(CultureInfo.InvariantCulture) + ";" + release.ToString() + ";" + bypass.ToString();
           message.Description = "RMS limiter curve of output " + rMSCurve.ToString() + " changed";
           break;
         case Message.MessageType.changeRMSLimiterCurveOfInput:
@@ -541,7 +541,7 @@ namespace LandeBex.Models
           waitTime = (double)message.Values[1];
           release = (int)message.Values[2];
           bypass = (bool)message.Values[3] == true ? 1 : 0;
-          message.MsgString = "38(" + rMSCurveInp.ToString() + ")" + isActive.ToString() + ";" + waitTime.ToString() + ";" + release.ToString() + ";" + bypass.ToString();
+          message.MsgString = "38(" + rMSCurveInp.ToString() + ")" + isActive.ToString() + ";" + waitTime.ToString(CultureInfo.InvariantCulture) + ";" + release.ToString() + ";" + bypass.ToString();
           message.Description = "RMS limiter curve of input " + rMSCurveInp.ToString() + " changed";
           break;
         case Message.MessageType.changePeakLimiterParametersOfOutput:
@@ -563,7 +563,7 @@ namespace LandeBex.Models
           var cLCurve = (int)message.Parameters[0];
           isActive = (bool)message.Values[0] == true ? 1 : 0;
           var clipThr = (double)message.Values[1];
-          message.MsgString = "22(" + cLCurve.ToString() + ")" + isActive.ToString() + ";" + clipThr.ToString();
+          message.MsgString = "22(" + cLCurve.ToString() + ")" + isActive.ToString() + ";" + clipThr.ToString(CultureInfo.InvariantCulture);
           message.Description = "Clip limiter curve of input " + cLCurve.ToString() + " changed";
           break;
         case Message.MessageType.changeRMSLimiterParametersOfInput:
@@ -957,9 +957,9 @@ namespace LandeBex.Models
 
       try
       {
-        // One receive can hold several replies, each ending in "+#\r\n". A trailing terminator
-        // leaves an empty last item.
-        string[] allMessages = buffer.Split(new string[] { "+#\r\n" }, StringSplitOptions.None); // Use termination string for buffer splitting
+        // One receive can hold several replies, each ending in "+#\r\n". Empty items left by a
+        // trailing terminator are dropped.
+        string[] allMessages = buffer.Split(new string[] { "+#\r\n" }, StringSplitOptions.RemoveEmptyEntries); // Use termination string for buffer splitting
 
         foreach (var item in allMessages)
         {
@@ -1040,7 +1040,6 @@ namespace LandeBex.Models
           if (waitForAnswer)
           {
             WaitForAnswer(msg.Number);
-            this.Communicator.SetReceiveHandler(true);
           }
         }
         catch (Exception ex)
@@ -1052,6 +1051,12 @@ namespace LandeBex.Models
           msg.MsgString += " (" + ex + ")";
           Console.WriteLine(ex.Message);
           Console.WriteLine(ex.StackTrace);
+        }
+        finally
+        {
+          // Without waiting, the caller reads the reply itself, so the handler stays off.
+          if (waitForAnswer)
+            this.Communicator.SetReceiveHandler(true);
         }
       }
       else
