@@ -358,7 +358,7 @@ namespace LandeBex.Models
 
         public void resetGain()
         {
-            g = 1;
+            g = 0;
         }
 
         /// <summary>
