@@ -6,10 +6,10 @@ namespace LandeBex.Models
 {
     /// <summary>
     /// Holds one device message: its type, its positional parameters and values, a status and a
-    /// creation time. It raises PropertyChanged but does not declare INotifyPropertyChanged, so
-    /// bindings see it only through the event itself.
+    /// creation time. It implements INotifyPropertyChanged, so bindings are told when a property
+    /// changes.
     /// </summary>
-    public class Message
+    public class Message : INotifyPropertyChanged
     {
         /// <summary>
         /// describes status of message (sent, received, error)
