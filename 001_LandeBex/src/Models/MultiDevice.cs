@@ -710,6 +710,7 @@ namespace LandeBex.Models
             }
             finally
             {
+                device.SendMessagesActivated = true;
                 device.RefreshModificationDateActivated = true;
                 device.IsBusy = false;
             }
@@ -806,6 +807,7 @@ namespace LandeBex.Models
             }
             catch (Exception)
             {
+                device.SendMessagesActivated = true;
             }
         }
 
@@ -1190,6 +1192,7 @@ namespace LandeBex.Models
         public static new MultiDevice readFromDocument(string name, MainViewModel mainViewModel, XmlReader reader)
         {
             MultiDevice readDevice = new MultiDevice(name, mainViewModel);
+            int currentPresetNumber = 0;
 
             reader.MoveToContent();
 
@@ -1208,9 +1211,9 @@ namespace LandeBex.Models
                         reader.MoveToContent();
                         break;
                     case "CurrentPresetNumber":
-                        // This changes the Number of the first preset object, not which preset is
-                        // current.
-                        readDevice.currentPreset.Number = reader.ReadElementContentAsInt();
+                        // The number is kept and the matching preset becomes current once all
+                        // presets are read.
+                        currentPresetNumber = reader.ReadElementContentAsInt();
                         reader.MoveToContent();
                         break;
                     case "DataSheetName":
@@ -1255,6 +1258,12 @@ namespace LandeBex.Models
                         throw new Exception("Cannot parse:" + reader.Name);
                 }
             };
+
+            if (currentPresetNumber > 0)
+            {
+                readDevice.currentPreset = readDevice.presets[currentPresetNumber - 1];
+                readDevice.selectedPreset = readDevice.presets[currentPresetNumber - 1];
+            }
 
             reader.MoveToContent();
             reader.ReadEndElement();
