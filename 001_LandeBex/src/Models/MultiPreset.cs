@@ -288,8 +288,8 @@ namespace LandeBex.Models
                     case "Version":
                         reader.Read();
                         if (reader.Value != "1.1") throw new Exception(Resources.FileVersionDoesNotMatch);
-                        reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
                     case "InputOutputLinks":
