@@ -181,7 +181,8 @@ namespace LandeBex.Models
                         // Any version other than "1.1" aborts the whole read.
                         if (reader.Value != "1.1") throw new Exception(Resources.FileVersionDoesNotMatch);
                         reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
                     case "GroupDelayActivated":
