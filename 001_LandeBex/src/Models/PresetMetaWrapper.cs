@@ -283,10 +283,11 @@ namespace LandeBex.Models
                     else if (filter is CrossoverLowpass)
                     {
                         CrossoverLowpass cros = filter as CrossoverLowpass;
-                        // Only 24, 36 and 48 dB slopes are handled here. A CrossoverLowpass with
+                        // Only 12, 24, 36 and 48 dB slopes are handled here. A CrossoverLowpass with
                         // any other slope leaves kind at its default value.
                         switch (cros.Slope)
                         {
+                            case SlopeEnum._12dbPerOctave: input_meta.equalizer.firFilters[j].kind = kind_t.Lowpass_12dB; break;
                             case SlopeEnum._24dbPerOctave:
                                 {
                                     switch (cros.Characteristic)
@@ -326,10 +327,11 @@ namespace LandeBex.Models
                     else if (filter is CrossoverHighpass)
                     {
                         CrossoverHighpass cros = filter as CrossoverHighpass;
-                        // Only 24, 36 and 48 dB slopes are handled here. A CrossoverHighpass with
+                        // Only 12, 24, 36 and 48 dB slopes are handled here. A CrossoverHighpass with
                         // any other slope leaves kind at its default value.
                         switch (cros.Slope)
                         {
+                            case SlopeEnum._12dbPerOctave: input_meta.equalizer.firFilters[j].kind = kind_t.Highpass_12dB; break;
                             case SlopeEnum._24dbPerOctave:
                                 {
                                     switch (cros.Characteristic)
