@@ -32,9 +32,9 @@ namespace LandeBex.Models
                 // Converts dB to a linear amplitude as 10^(dB/20): -80 dB gives 0.0001, -6 dB
                 // about 0.501, and 0 dB gives 1.
                 var msg = new Message(Message.MessageType.changeLevelOfSignalGenerator, null, new object[] { Math.Pow(10, Convert.ToDouble(volume) / 20) });
-                // Unlike Activated, this setter does not check for a missing current device and
-                // throws when none is selected.
-                parent.CurrentDevice.sendMessage(msg);
+                // Like Activated, this setter only sends when a current device is selected.
+                if (parent.CurrentDevice != null)
+                    parent.CurrentDevice.sendMessage(msg);
             }
         }
 
@@ -77,9 +77,9 @@ namespace LandeBex.Models
                 // The number sent comes from the static type-based mapping in SignalMode, not from
                 // the position of the mode in SignalModes.
                 Message msg = new Message(Message.MessageType.changeSignalGeneratorMode, new object[] {}, new object[] { SignalMode.getNumberOfSignalMode(currentSignalMode) });
-                // This throws when no current device is set, after the field has already changed
-                // and the notification has already been raised.
-                parent.CurrentDevice.sendMessage(msg);
+                // The message is only sent when a current device is set.
+                if (parent.CurrentDevice != null)
+                    parent.CurrentDevice.sendMessage(msg);
             }
         }
 
