@@ -441,7 +441,7 @@ namespace LandeBex.ViewModels
                 // Non-admins see protected filters only if they are of the default type, Highpass,
                 // BrickLowpass or BrickHighpass.
                 firMetaPoints[i] = beamEqualizer.FIRFilters
-                    .Where(filter => !beamEqualizer.FIRBypassed && !beamEqualizer.IsFIRPlotInconsistent)
+                    .Where(filter => !beamEqualizer.FIRBypassed && beamEqualizer.IsFIRPlotInconsistent)
                     .Where(filter => filter.Activated)
                     .Where(filter => MainViewModel.AdminMode || !filter.IsProtected || filter.Type == default(Enums.TemplateFilterEnum) || filter.Type == Enums.TemplateFilterEnum.Highpass || filter.Type == Enums.TemplateFilterEnum.BrickLowpass || filter.Type == Enums.TemplateFilterEnum.BrickHighpass)
                     .Select(filter => filter.transferFuncValue(f))
