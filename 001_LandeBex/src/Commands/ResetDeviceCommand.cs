@@ -15,7 +15,6 @@ namespace LandeBex.Commands
     public class ResetDeviceCommand : ICommand
     {
         private MainViewModel mainViewModel;
-        private Device device;
 
         public ResetDeviceCommand(MainViewModel mainViewModel)
         {
@@ -37,6 +36,7 @@ namespace LandeBex.Commands
 
         public async void Execute(object parameter)
         {
+            Device device;
             // A parameter that is not a Device means the current device. Otherwise the parameter
             // is taken as the Device to reset.
             if (parameter == null)
