@@ -962,6 +962,7 @@ namespace LandeBex.Models
             }
             finally
             {
+                device.SendMessagesActivated = true;
                 device.RefreshModificationDateActivated = true;
                 device.IsBusy = false;
             }
@@ -1087,6 +1088,7 @@ namespace LandeBex.Models
             }
             catch (Exception)
             {
+                device.SendMessagesActivated = true;
             }
         }
 
@@ -2371,6 +2373,7 @@ namespace LandeBex.Models
         public static BeamDevice readFromDocument(string name, MainViewModel mainViewModel, XmlReader reader)
         {
             var device = new BeamDevice(name, mainViewModel);
+            int currentPresetNumber = 0;
             device.Name = device.beamDataSheet.DeviceType;
             reader.MoveToContent();
             if (reader.Name == "BeamDevice")
@@ -2392,7 +2395,9 @@ namespace LandeBex.Models
                         break;
 
                     case "CurrentPresetNumber":
-                        device.currentPreset.Number = reader.ReadElementContentAsInt();
+                        // The number is kept and the matching preset becomes current once all
+                        // presets are read.
+                        currentPresetNumber = reader.ReadElementContentAsInt();
                         reader.MoveToContent();
                         break;
 
@@ -2452,6 +2457,12 @@ namespace LandeBex.Models
 
                     default: throw new Exception("Cannot parse:" + reader.Name);
                 }
+            }
+
+            if (currentPresetNumber > 0)
+            {
+                device.currentPreset = device.presets[currentPresetNumber - 1];
+                device.selectedPreset = device.presets[currentPresetNumber - 1];
             }
 
             reader.ReadEndElement();
