@@ -138,8 +138,8 @@ namespace LandeBex.Models
                         {
                             throw new Exception(Properties.Resources.FileVersionDoesNotMatch);
                         }
-                        reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
                     case "Height":

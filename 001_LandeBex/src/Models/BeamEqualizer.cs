@@ -513,8 +513,8 @@ namespace LandeBex.Models
                         {
                             throw new Exception(Resources.FileVersionDoesNotMatch);
                         }
-                        reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
 

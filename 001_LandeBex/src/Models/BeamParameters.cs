@@ -259,8 +259,8 @@ namespace LandeBex.Models
                         // Only version 1.1 is accepted; any other value throws a localized error.
                         if (reader.Value != "1.1")
                             throw new Exception(Resources.FileVersionDoesNotMatch);
-                        reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
                     case "Beams":

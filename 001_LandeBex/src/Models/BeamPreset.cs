@@ -1089,8 +1089,8 @@ namespace LandeBex.Models
                         // Only file version 1.1 is accepted.
                         if (reader.Value != "1.1")
                             throw new Exception(Resources.FileVersionDoesNotMatch);
-                        reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
                     case "DataSheetName":

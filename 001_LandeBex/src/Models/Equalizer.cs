@@ -1286,8 +1286,8 @@ namespace LandeBex.Models
                                     {
                                         throw new Exception(Properties.Resources.FileVersionDoesNotMatch);
                                     }
-                                    reader.MoveToContent();
-                                    reader.ReadStartElement();
+                                    reader.Read();
+                                    reader.ReadEndElement();
                                     reader.MoveToContent();
                                     break;
                     case "IIRBypassed":

@@ -794,8 +794,8 @@ namespace LandeBex.Models
                         {
                             throw new Exception(LandeBex.Properties.Resources.FileVersionDoesNotMatch);
                         }
-                        reader.MoveToContent();
-                        reader.ReadStartElement();
+                        reader.Read();
+                        reader.ReadEndElement();
                         reader.MoveToContent();
                         break;
                     case "IsProtected":
