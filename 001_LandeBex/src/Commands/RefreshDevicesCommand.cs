@@ -291,7 +291,7 @@ namespace LandeBex.Commands
                         };
                     System.Net.IPAddress ipAddress = new System.Net.IPAddress(bytes);
                     System.Net.IPEndPoint remoteEndPoint =
-                        new System.Net.IPEndPoint(ipAddress, 23);
+                        new System.Net.IPEndPoint(ipAddress, EthernetCommunicator.Port);
 
                     var client = new System.Net.Sockets.Socket(
                             ipAddress.AddressFamily,

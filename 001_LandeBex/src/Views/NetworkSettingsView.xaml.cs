@@ -162,13 +162,11 @@ namespace LandeBex.Views {
                         //communicator
                         currentDevice.Communicator = null;
 
-                        Int32 port = 23;
-
                         //create ip endpoint
                         IPAddress ipAddress = new IPAddress(IPAddressByteArray);
                         // IPAddress accepts only 4-byte or 16-byte arrays. Any other length
                         // throws.
-                        IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, port);
+                        IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, EthernetCommunicator.Port);
 
                         //create and connect socket
                         var socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
