@@ -1,7 +1,11 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Numerics;
+using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading.Tasks;
+using System.Xml;
 using LandeBex.Interfaces;
 using LandeBex.Models;
 using Xunit;
@@ -41,6 +45,12 @@ namespace LandeBex.Tests
         private class TestPeakPhase : PeakPhaseFilter
         {
             public TestPeakPhase() : base(KindEnum.FIRFilter, 1000, 2, 6, true, new Parent48k()) { }
+            public override void generateMessage() { }
+        }
+
+        private class TestHighShelf : HighShelf
+        {
+            public TestHighShelf(double g) : base(KindEnum.IIRFilter, 1000, 0.707, g, true, new Parent48k()) { }
             public override void generateMessage() { }
         }
 
@@ -93,6 +103,28 @@ namespace LandeBex.Tests
             Assert.Equal(-Math.PI / 2, lowpass.transferFuncPhase(1000), 6);
             // Above f_c the curve's phase goes on towards -180 degrees instead of wrapping.
             Assert.Equal(-Math.Atan2(2 / 0.7071, 1 - 4), lowpass.transferFuncPhase(2000), 9);
+        }
+
+        [Fact]
+        public void HighShelfCurvePhaseFollowsItsBiquadBetweenTheBandEdges()
+        {
+            // At f_c = 1000 Hz, ±12 dB puts 1000 Hz between f_c/√A and √A·f_c.
+            foreach (double gain in new[] { 12.0, -12.0 })
+            {
+                var shelf = new TestHighShelf(gain);
+                Assert.Equal(Response(shelf.Biquad, 1000).Phase, shelf.transferFuncPhase(1000), 1);
+            }
+        }
+
+        [Fact]
+        public void FilterElementWithAnUnknownChildStopsTheLoadInsteadOfHanging()
+        {
+            var consumeFilter = typeof(Equalizer).GetMethod("consumeFilter", BindingFlags.NonPublic | BindingFlags.Static);
+            var reader = XmlReader.Create(new StringReader("<Filter Type=\"Peak\"><Activated>true</Activated><Colour>red</Colour></Filter>"));
+            reader.MoveToContent();
+            var load = Task.Run(() => consumeFilter.Invoke(null, new object[] { reader, null, Filter.KindEnum.IIRFilter }));
+            Assert.True(Task.WhenAny(load, Task.Delay(5000)).Result == load, "the load did not return");
+            Assert.Contains("Colour", load.Exception.InnerException.InnerException.Message);
         }
 
         [Fact]

@@ -1092,6 +1092,8 @@ namespace LandeBex.Models
                         break;
                     case "Protected": protectFilter = reader.ReadElementContentAsBoolean();
                         break;
+                    default:
+                        throw new Exception("Cannot parse:" + reader.Name);
                 }
                 reader.MoveToContent();
             }

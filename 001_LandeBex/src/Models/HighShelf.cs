@@ -79,20 +79,20 @@ namespace LandeBex.Models
             if (linGain > 1)
             {
                 // Between f_c/√A and √A·f_c the denominator of the first arctangent changes sign,
-                // so π is subtracted to keep the phase continuous.
+                // so π is added to keep the phase continuous.
                 if (f >= f_c / Math.Sqrt(linGain) && f <= Math.Sqrt(linGain) * f_c)
                 {
-                    return -Math.PI + Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (Math.Pow(f_c, 2) - linGain * Math.Pow(f, 2)))
+                    return Math.PI + Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (Math.Pow(f_c, 2) - linGain * Math.Pow(f, 2)))
                                     - Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (linGain * Math.Pow(f_c, 2) - Math.Pow(f, 2)));
                 }
                 return Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (Math.Pow(f_c, 2) - linGain * Math.Pow(f, 2)))
                         - Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (linGain * Math.Pow(f_c, 2) - Math.Pow(f, 2)));
             }
-            // When A ≤ 1 this interval is empty or a single point, so the correction applies to no
-            // frequency or at most one.
+            // When A < 1, between √A·f_c and f_c/√A the denominator of the second arctangent
+            // changes sign, so π is subtracted.
             if (f <= f_c / Math.Sqrt(linGain) && f >= Math.Sqrt(linGain) * f_c)
             {
-                return Math.PI + Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (Math.Pow(f_c, 2) - linGain * Math.Pow(f, 2)))
+                return -Math.PI + Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (Math.Pow(f_c, 2) - linGain * Math.Pow(f, 2)))
                                 - Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (linGain * Math.Pow(f_c, 2) - Math.Pow(f, 2)));
             }
             return Math.Atan(f * f_c * Math.Sqrt(linGain) / q / (Math.Pow(f_c, 2) - linGain * Math.Pow(f, 2)))
