@@ -70,15 +70,7 @@ namespace LandeBex.Commands
 
             try
             {
-                System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate ()
-                {
-                    if (equalizerViewModel.Equalizer.FIRFilters.Count > 0)
-                        equalizerViewModel.Equalizer.FIRFilters.Clear();
-                }));
-
                 string filename = openFileDialog.FileName;
-
-                equalizerViewModel.Equalizer.CoefficientPath = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
 
                 int lineCounter = 0;
 
@@ -104,13 +96,21 @@ namespace LandeBex.Commands
                     reader.Close();
                 }
 
-                // A file that is too short is rejected. By this point the existing FIR filters are
-                // already cleared and CoefficientPath is already changed.
+                // A file that is too short is rejected. Only after this are the existing FIR
+                // filters cleared and CoefficientPath changed.
                 if (numberOfFIRTaps != lineCounter)
                 {
                     System.Windows.MessageBox.Show(string.Format(Properties.Resources.ErrorNumberOfCoefficients, numberOfFIRTaps), "", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
+
+                System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate ()
+                {
+                    if (equalizerViewModel.Equalizer.FIRFilters.Count > 0)
+                        equalizerViewModel.Equalizer.FIRFilters.Clear();
+                }));
+
+                equalizerViewModel.Equalizer.CoefficientPath = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
 
                 Message msg = new Message(Message.MessageType.controlLEDTimer, new object[] { false }, new object[0]);
                 device.sendMessage(msg);
