@@ -801,6 +801,7 @@ namespace LandeBex.Models
             // Date refresh is switched off while values are applied, so loading does not mark
             // presets as modified. The finally block switches it back on.
             device.RefreshModificationDateActivated = false;
+            Exception error = null;
             try
             {
                 // request device information
@@ -957,8 +958,9 @@ namespace LandeBex.Models
                 AutoPowerOnMode = Convert.ToBoolean(Convert.ToInt16(parameterNamesSplitted[0]));
                 device.SendMessagesActivated = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                error = e;
             }
             finally
             {
@@ -968,16 +970,20 @@ namespace LandeBex.Models
             }
 
             // LEDs are switched back on after the finally block, so this happens on both success
-            // and failure.
+            // and failure. After a failure the device does not count as saved, and the error goes
+            // to the caller.
             message = new Message(Message.MessageType.controlLEDTimer,
                                   new object[] { true }); //switch LED's on because communication is finished
             device.sendMessage(message);
-            device.SaveDate = DateTime.Now;
+            if (error == null)
+                device.SaveDate = DateTime.Now;
             device.updateConnectionStatus();
 
             device.UpdateInputPlot();
             device.UpdateOutputPlotSeries();
             device.updatePlots();
+            if (error != null)
+                throw error;
         }
 
 
@@ -994,6 +1000,7 @@ namespace LandeBex.Models
 
 
             device.RefreshModificationDateActivated = false;
+            Exception error = null;
             try
             {
                 foreach (var p in device.Presets)
@@ -1007,8 +1014,9 @@ namespace LandeBex.Models
                     device.SynchronizePreset(p);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                error = e;
             }
             finally
             {
@@ -1019,11 +1027,14 @@ namespace LandeBex.Models
             message = new Message(Message.MessageType.controlLEDTimer,
                                   new object[] { true }); //switch LED's on because communication is finished
             device.sendMessage(message);
-            device.SaveDate = DateTime.Now;
+            if (error == null)
+                device.SaveDate = DateTime.Now;
             device.updateConnectionStatus();
 
             device.UpdateInputPlot();
             device.UpdateOutputPlotSeries();
+            if (error != null)
+                throw error;
         }
 
         /// <summary>
@@ -1089,6 +1100,7 @@ namespace LandeBex.Models
             catch (Exception)
             {
                 device.SendMessagesActivated = true;
+                throw;
             }
         }
 

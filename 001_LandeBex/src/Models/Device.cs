@@ -317,7 +317,8 @@ namespace LandeBex.Models
     }
 
     /// <summary>
-    /// async void, so callers cannot await it and exceptions here are not returned to them.
+    /// async void, so callers cannot await it and exceptions here are not returned to them; a
+    /// failed sync is shown as a snackbar message.
     /// Modification-date refresh is suspended during the sync and restored before the LED timer
     /// message is sent.
     /// </summary>
@@ -329,7 +330,14 @@ namespace LandeBex.Models
       // The field is set directly, so no IsBusy change notification is raised.
       isBusy = true;
       this.RefreshModificationDateActivated = false;
-      await Task.Run(() => this.SynchronizePreset(preset));
+      try
+      {
+        await Task.Run(() => this.SynchronizePreset(preset));
+      }
+      catch (Exception e)
+      {
+        mainViewModel.snackbarMessage(e);
+      }
       this.RefreshModificationDateActivated = true;
 
       // Sent after the sync, so the device refreshes its modification time once rather than for

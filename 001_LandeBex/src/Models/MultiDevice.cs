@@ -551,6 +551,7 @@ namespace LandeBex.Models
             device.sendMessage(stopTimerMessage);
 
             device.RefreshModificationDateActivated = false;
+            Exception error = null;
             try
             {
                 // reading preset on stage
@@ -705,8 +706,9 @@ namespace LandeBex.Models
                 device.SendMessagesActivated = true;
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                error = e;
             }
             finally
             {
@@ -718,13 +720,17 @@ namespace LandeBex.Models
             Message startTimerMessage = new Message(Message.MessageType.controlLEDTimer, new object[] { true });
             device.sendMessage(startTimerMessage);
 
-            // SaveDate is set after reading so that updateConnectionStatus sees all presets as
-            // saved (modification dates not newer than SaveDate).
-            device.SaveDate = DateTime.Now;
+            // SaveDate is set after a complete reading so that updateConnectionStatus sees all
+            // presets as saved (modification dates not newer than SaveDate). A failure goes to the
+            // caller.
+            if (error == null)
+                device.SaveDate = DateTime.Now;
             device.updateConnectionStatus();
 
             device.UpdateInputPlot();
             device.UpdateOutputPlotSeries();
+            if (error != null)
+                throw error;
         }
 
         // this function overwrites the software settings with the device settings
@@ -735,6 +741,7 @@ namespace LandeBex.Models
             device.sendMessage(stopTimerMessage);
 
             device.RefreshModificationDateActivated = false;
+            Exception error = null;
             try
             {
                 // request info about all presets
@@ -746,8 +753,9 @@ namespace LandeBex.Models
                 }
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                error = e;
             }
             finally
             {
@@ -758,11 +766,14 @@ namespace LandeBex.Models
             Message startTimerMessage = new Message(Message.MessageType.controlLEDTimer, new object[] { true });
             device.sendMessage(startTimerMessage);
 
-            device.SaveDate = DateTime.Now;
+            if (error == null)
+                device.SaveDate = DateTime.Now;
             device.updateConnectionStatus();
 
             device.UpdateInputPlot();
             device.UpdateOutputPlotSeries();
+            if (error != null)
+                throw error;
         }
 
         public override void SynchronizePreset(Preset preset)
@@ -808,6 +819,7 @@ namespace LandeBex.Models
             catch (Exception)
             {
                 device.SendMessagesActivated = true;
+                throw;
             }
         }
 
