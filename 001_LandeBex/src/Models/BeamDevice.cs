@@ -1258,17 +1258,17 @@ namespace LandeBex.Models
 
                 case SimulationTypeEnum.SingleOct:
                 case SimulationTypeEnum.ThirdOct:
-                    // Band factor sqrt(2^n)/(2^n - 1). For an octave it is 1.414/1 = 1.414. For a
-                    // third octave, n = 3 gives 2.828/7 = 0.404.
+                    // Band factor 2^(1/2b)/(2^(1/b) - 1) for a 1/b octave. For an octave it is
+                    // 1.414/1 = 1.414. For a third octave, b = 3 gives 1.122/0.260 = 4.32.
                     var octaveWidth = Math.Pow(2, 1 / 2.0) / (Math.Pow(2, 1) - 1);
                     if (simulationType == SimulationTypeEnum.ThirdOct)
                     {
-                        octaveWidth = Math.Pow(2, 3 / 2.0) / (Math.Pow(2, 3) - 1);
+                        octaveWidth = Math.Pow(2, 1 / 6.0) / (Math.Pow(2, 1 / 3.0) - 1);
                     }
 
                     // Bin spacing between the seven simulated points. For an octave at 1000 Hz
                     // with 20 Hz bins: 1000/1.414/6/20 ≈ 5.9, rounded to 6. For a third octave at
-                    // 1000 Hz: 1000/0.404/6/20 ≈ 2.06, rounded to 2.
+                    // 1000 Hz: 1000/4.32/6/20 ≈ 1.9, rounded to 2.
                     var stepWidth =
                             Convert.ToInt16(Math.Round(
                                                        beamPlotFrequency / octaveWidth / (frequencySimulationCount - 1) /
@@ -2042,10 +2042,14 @@ namespace LandeBex.Models
                 cts = new CancellationTokenSource();
                 try
                 {
-                    await executionTask.ContinueWith(t =>
+                    // The continuation becomes the execution task, so a later request waits for
+                    // it too. Lazy cancellation keeps a cancelled one from completing before the
+                    // task it follows.
+                    executionTask = executionTask.ContinueWith(t =>
                                                      {
                                                          action.Invoke();
-                                                     }, cts.Token);
+                                                     }, cts.Token, TaskContinuationOptions.LazyCancellation, TaskScheduler.Default);
+                    await executionTask;
                 }
                 catch (Exception)
                 {
