@@ -176,9 +176,10 @@ namespace LandeBex.Models
 
 
         /// <summary>
-        /// Reads until the text ends with the "+#\r\n" terminator. For the firmware versions tested
-        /// below the trailing terminator is removed; then everything up to and including any
-        /// earlier terminator is dropped, so only the last message is returned.
+        /// Reads until the text ends with the "+#\r\n" terminator, and fails if the device closes
+        /// the connection first. For the firmware versions tested below the trailing terminator is
+        /// removed; then everything up to and including any earlier terminator is dropped, so only
+        /// the last message is returned, for the other versions with its terminator.
         /// </summary>
         public string Receive()
         {
@@ -187,11 +188,13 @@ namespace LandeBex.Models
             while (!temp.EndsWith("+#\r\n"))
             {
                 int q = socket.Receive(bytes_recieved);
+                if (q == 0)
+                    throw new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.ConnectionReset);
                 temp = temp + Encoding.ASCII.GetString(bytes_recieved.Take(q).ToArray());
             }
             if (device.FirmwareVersion >= Utils.MessageHelper.FirmwareVersionWithoutTerminationString || device.FirmwareVersion == Utils.MessageHelper.InitialFirmwareVersion)
                 temp = temp.TrimEnd("+#\r\n");
-            while (temp.Contains("+#\r\n"))
+            while (temp.IndexOf("+#\r\n") >= 0 && temp.IndexOf("+#\r\n") < temp.Length - 4)
             {
                 int ind1 = temp.IndexOf("+#\r\n");
                 temp = temp.Substring(ind1).TrimStart("+#\r\n");
