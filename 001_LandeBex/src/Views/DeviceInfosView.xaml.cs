@@ -285,12 +285,18 @@ namespace LandeBex.Views
                 MessageBox.Show(Properties.Resources.NoDeviceSelectedOrDeviceNotOnlineRespectively + ".", "", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+            // With no data sheets loaded no sheet is selected, and nothing is sent.
+            if (selectedDataSheet == null)
+            {
+                MessageBox.Show(Properties.Resources.ErrorLoadingDatasheets, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             string answer;
 
             LandeBex.Models.Message controlLEDDisableMessage = new LandeBex.Models.Message(LandeBex.Models.Message.MessageType.controlLEDTimer, new object[] { false }, new object[] { });
             mainViewModel.CurrentDevice.sendMessage(controlLEDDisableMessage);
             // Built from the fields before the model is touched. The argument order is what
-            // changeDeviceInfos expects, and a null selected sheet throws here.
+            // changeDeviceInfos expects.
             LandeBex.Models.Message setDevMsg = new LandeBex.Models.Message(LandeBex.Models.Message.MessageType.changeDeviceInfos, new object[0] { }, new object[] { selectedDataSheet.DeviceType, deviceID, versionString, currentPresetNumber, isLocked, maintenanceMode, deviceName});
 
             // Sending stays off while the properties are set, so only the single combined message
