@@ -142,9 +142,9 @@ namespace LandeBex.Commands
                 {
                     if (internAngleCount == 0)
                     {
-                        // Step size = (last − first) / count. For example, 20 to 20000 over 1000
-                        // points gives 19.98.
-                        frequencyStepSize = (internFrequency.Last() - internFrequency.First()) / internFrequency.Count();
+                        // Step size = (last − first) / (count − 1). For example, 20 to 20000 over
+                        // 1000 points gives 20.
+                        frequencyStepSize = (internFrequency.Last() - internFrequency.First()) / (internFrequency.Count() - 1);
                     }
                     internevar = 0;
                     dataAllocationStarted = false;
@@ -200,15 +200,16 @@ namespace LandeBex.Commands
         public Complex interpolateValue(int targetFrequency, double[] rawFrequencyVector, Complex[] decimateArray)
         {
             // This finds the nearest measured frequency and steps back one index when that
-            // frequency is above the target, so the index is the point just below the target.
+            // frequency is above the target, so the index is the point just below the target. A
+            // target below the first point extrapolates from the first two.
             var closestElement = FindClosestIndex<double, double>(targetFrequency,
                                                                                      rawFrequencyVector,
                                                                                      (target, element) => Math.Abs(target - element));
-            if (targetFrequency - rawFrequencyVector[closestElement] < 0)
+            if (targetFrequency - rawFrequencyVector[closestElement] < 0 && closestElement > 0)
                 closestElement--;
 
             Complex lowerValue = decimateArray[closestElement];
-            Complex upperValue = decimateArray[((closestElement + 1) < (mainViewModel.CurrentDevice as BeamDevice).FrequencySteps) ? (closestElement + 1) : closestElement];
+            Complex upperValue = decimateArray[((closestElement + 1) < decimateArray.Length) ? (closestElement + 1) : closestElement];
 
             return lowerValue + (upperValue - lowerValue) * (Complex)((targetFrequency - rawFrequencyVector[closestElement]) / frequencyStepSize);
         }
