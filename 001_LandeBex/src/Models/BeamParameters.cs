@@ -200,14 +200,14 @@ namespace LandeBex.Models
         /// </summary>
         public void Reset()
         {
-            // Clearing goes through the UI dispatcher because the collection raises
-            // CollectionChanged, which bound WPF views must receive on their own thread. The add
-            // and split steps after it run on the calling thread.
+            // Clearing and adding go through the UI dispatcher because the collection raises
+            // CollectionChanged, which bound WPF views must receive on their own thread. The split
+            // steps after it run on the calling thread.
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 Beams.Clear();
+                Beams.Add(new Beam(this));
             }));
-            Beams.Add(new Beam(this));
             updateBeamSplitPoints();
             updateBeamOutputs();
 
