@@ -194,7 +194,7 @@ namespace LandeBex.Models
             }
             if (device.FirmwareVersion >= Utils.MessageHelper.FirmwareVersionWithoutTerminationString || device.FirmwareVersion == Utils.MessageHelper.InitialFirmwareVersion)
                 temp = temp.TrimEnd("+#\r\n");
-            while (temp.IndexOf("+#\r\n") >= 0 && temp.IndexOf("+#\r\n") < temp.Length - 4)
+            while (temp.TrimEnd("+#\r\n").Contains("+#\r\n"))
             {
                 int ind1 = temp.IndexOf("+#\r\n");
                 temp = temp.Substring(ind1).TrimStart("+#\r\n");
